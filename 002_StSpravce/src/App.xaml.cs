@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace StSpravce
+{
+    public partial class App : Application { }
+}
