@@ -368,7 +368,7 @@ namespace JalraRa
 				{
 					for (int x = 0; x < 16; x++)
 					{
-						bmp.SetPixel(x, y, ((x / 8 + y / 8) % 2 == 0) ? Color.FromArgb(255, back) : CheckerGray);
+						bmp.SetPixel(x, y, ((x / 8 + y / 8) % 2 == 0) ? Color.FromArgb(255, back) : StColorHelpers.CheckerGray);
 					}
 				}
 				br = new TextureBrush(bmp);

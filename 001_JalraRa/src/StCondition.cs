@@ -80,7 +80,7 @@ namespace JalraRa
 
             // Bit conditions compare integers; all other types use ordered comparison over the
             // list.
-            if(Type != StConditionType.hasBits && Type != StConditionType.hasNotBits)
+            if(Type != StConditionType.hasOneOfBit && Type != StConditionType.hasNotBits)
             {
                 Comparer comparer = new Comparer(CultureInfo.InvariantCulture);
                 bool res = false;
@@ -124,7 +124,7 @@ namespace JalraRa
             foreach(object value in InfluenceValues) // every bit that is set fulfills it
             {
                 int val = Convert.ToInt32(value, CultureInfo.InvariantCulture);
-                // hasBits needs all bits of one list value set; e.g. actVal 6 with value 4 is met,
+                // hasOneOfBit needs all bits of one list value set; e.g. actVal 6 with value 4 is met,
                 // with value 5 is not.
                 if((actVal & val) == val)
                     return true;

@@ -1,10 +1,12 @@
 using System;
+#if !NETFRAMEWORK
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
-using DColor = System.Drawing.Color;
 using WColor = System.Windows.Media.Color;
 using WBrush = System.Windows.Media.SolidColorBrush;
+#endif
+using DColor = System.Drawing.Color;
 
 namespace JalraRa
 {
@@ -36,6 +38,7 @@ namespace JalraRa
         public static readonly DColor SelText = DColor.FromArgb(18, 28, 38);
         // Value changed by the user.
         public static readonly DColor Changed = DColor.FromArgb(127, 178, 255);
+#if !NETFRAMEWORK
 
         /// <summary>
         /// Alpha is dropped, so the WPF colour is always opaque.
@@ -58,8 +61,10 @@ namespace JalraRa
         // Theme resource dictionary, loaded once and merged into every
         // themed window.
         private static ResourceDictionary s_dict;
+#endif
         public const string FontName = "Segoe UI";
         public const float FontSizePx = 13;
+#if !NETFRAMEWORK
 
         /// <summary>
         /// Loaded lazily on first use, with no lock. All callers get the same instance.
@@ -70,7 +75,7 @@ namespace JalraRa
             {
                 if (s_dict == null)
                 {
-                    s_dict = (ResourceDictionary)Application.LoadComponent(
+                    s_dict = (ResourceDictionary)System.Windows.Application.LoadComponent(
                         new Uri("/JalraRa;component/StTheme.xaml",
                                 UriKind.Relative));
                 }
@@ -89,7 +94,7 @@ namespace JalraRa
             w.Resources.MergedDictionaries.Add(Dictionary);
             w.Background = B(StTheme.Back);
             w.Foreground = B(StTheme.Value);
-            w.FontFamily = new FontFamily(FontName);
+            w.FontFamily = new System.Windows.Media.FontFamily(FontName);
             w.FontSize = FontSizePx;
             // An icon already set is kept. If the icon can't be loaded, the window keeps the
             // default icon.
@@ -121,6 +126,7 @@ namespace JalraRa
             }
         }
 
+#endif
         [System.Runtime.InteropServices.DllImport("dwmapi.dll")]
         private static extern int DwmSetWindowAttribute(
             IntPtr hwnd, int attr, ref int value, int size);

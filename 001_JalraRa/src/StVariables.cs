@@ -263,8 +263,8 @@ namespace JalraRa
 				string gs = Str(e, "state") ?? "expanded";
 				return new StVariable { Name = group, Group = gs switch
 				{
-					"wraping" => StVariable.GroupState.Wraping,
-					"expanded" => StVariable.GroupState.Expanded,
+					"wraping" => StVariable.GroupState.IsWraping,
+					"expanded" => StVariable.GroupState.IsExpanded,
 					_ => throw Err(source, "vars_defGroupState", group, gs),
 				}};
 			}
