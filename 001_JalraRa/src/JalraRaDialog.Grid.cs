@@ -16,6 +16,5 @@ namespace JalraRa
         private void GridView_RefreshRows() { }
         private void ChangeSize() { }
         private void AddRow(string label, string value, bool last) { }
-        private void InitializeComponent() { }
     }
 }
