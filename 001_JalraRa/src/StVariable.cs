@@ -124,6 +124,8 @@ namespace JalraRa
       if (a == null || b == null) return a == b;
       // Points are compared element by element. Equals on an array would only compare references.
       if (a is double[] p && b is double[] q) return p.SequenceEqual(q);
+      // Colours are compared by ARGB. Equals would tell a named colour (the default white) from the same value read back.
+      if (a is Color x && b is Color y) return x.ToArgb() == y.ToArgb();
       return a.Equals(b);
     }
 
