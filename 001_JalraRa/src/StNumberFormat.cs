@@ -23,7 +23,7 @@ namespace JalraRa
         }
 
         private static string Text(string name) =>
-            StVariables.All.TryGetValue(name, out StVariable v) && v.Value is string s ? s : null;
+            StVariables.All.TryGetValue(name, out StVariable v) && v.Value is string s && s.Length > 0 ? s : null;
 
         private NumberFormatInfo Info => new NumberFormatInfo
         {
