@@ -17,13 +17,13 @@ namespace JalraRa
             NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
             return new StNumberFormat
             {
-                DecimalSeparator = Text("decimalSeparator") ?? nfi.NumberDecimalSeparator,
+                DecimalSeparator = Text("decimalSeparator") is { Length: > 0 } d ? d : nfi.NumberDecimalSeparator,
                 GroupSeparator = Text("groupSeparator") ?? nfi.NumberGroupSeparator,
             };
         }
 
         private static string Text(string name) =>
-            StVariables.All.TryGetValue(name, out StVariable v) && v.Value is string s && s.Length > 0 ? s : null;
+            StVariables.All.TryGetValue(name, out StVariable v) && v.Value is string s ? s : null;
 
         private NumberFormatInfo Info => new NumberFormatInfo
         {

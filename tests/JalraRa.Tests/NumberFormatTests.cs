@@ -18,7 +18,7 @@ public class NumberFormatTests : TestBase
     [InlineData("cs-CZ", ".", "'", "1'234'567.89")]
     [InlineData("de-DE", ",", "-", "1.234.567,89")]
     [InlineData("en-US", null, null, "1,234,567.89")]   // defined, no value yet: culture
-    [InlineData("en-US", "", "", "1,234,567.89")]       // defined, empty text: culture
+    [InlineData("en-US", "", "", "1234567.89")]         // empty decimal text: culture; empty grouping: none
     public void FromVariables_TakesSeparatorsFromVariablesElseCulture(string culture, string dec, string group, string shown)
     {
         SetCulture(culture);
