@@ -28,4 +28,11 @@ namespace StSpravce
             app.Run();
         }
     }
+
+    /// <summary>Separators the texts take through their placeholders.</summary>
+    internal static class Separators
+    {
+        /// <summary>Line break between rows of a message.</summary>
+        public const string Row = "\n";
+    }
 }

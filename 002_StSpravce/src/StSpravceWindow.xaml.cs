@@ -203,7 +203,7 @@ public partial class StSpravceWindow : Window
         .UtcDateTime.ToString("d", CultureInfo.CurrentCulture);
 
     /// <summary>Moment to the user, in his own clock and zone.</summary>
-    private static string Local(long t) => DateTimeOffset.FromUnixTimeSeconds(t)
+    internal static string Local(long t) => DateTimeOffset.FromUnixTimeSeconds(t)
         .LocalDateTime.ToString("g", CultureInfo.CurrentCulture);
 
     private async Task RefreshStatus()
