@@ -375,7 +375,7 @@ namespace StSpravce
             if (File.Exists(deps)) Recycle(deps, new List<string>());
         }
 
-        /// <summary>Trvalá kopie správce v %LocalAppData%\Stacad\Spravce\Program, zástupce v nabídce
+        /// <summary>Trvalá kopie správce v %LocalAppData%\Gallaria\Spravce\Program, zástupce v nabídce
         /// Start a záznam pro odinstalaci.</summary>
         public static void InstallSelf(string pluginVersion)
         {
