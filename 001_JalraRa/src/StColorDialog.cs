@@ -454,9 +454,12 @@ namespace JalraRa
             if (!panelHSL.Visible)
                 return;
             var hls = StColorHelpers.ColorRgbToHsl(winColor);
+            // Flagged so the boxes' ValueChanged does not turn the rounded HSL back into winColor.
+            eventChangeAction |= EventChangeAction.writeBoxesHsl;
             boxH.ActValue = hls[0];
             boxS.ActValue = hls[1];
             boxL.ActValue = hls[2];
+            eventChangeAction &= ~EventChangeAction.writeBoxesHsl;
         }
         #region Events
 
@@ -482,8 +485,7 @@ namespace JalraRa
         private void pickerRgb_ColorChanged(object sender, EventArgs e)
         {
             // The notReadFromPicker flag is tested here, but no line in this class ever sets
-            // eventChangeAction, so with the field at its default the picker colour is always
-            // read.
+            // that flag, so the picker colour is always read.
             if (!eventChangeAction.HasFlag(EventChangeAction.notReadFromPicker))
                 winColor = pickerRgb.ActColor;
             // The ARGB and HSL boxes and the alpha picker are rewritten only when the RGB picker
@@ -604,7 +606,7 @@ namespace JalraRa
         {
             // Any StNumberBox is accepted here. H, S and L are always read together because the
             // conversion needs all three.
-            if (sender is not StNumberBox)
+            if (sender is not StNumberBox || eventChangeAction.HasFlag(EventChangeAction.writeBoxesHsl))
                 return;
             Color newCol = StColorHelpers.ColorHslToRgb(boxH.ActValue, boxS.ActValue, boxL.ActValue);
             // HSL holds no alpha, so the alpha of the current colour is put back on the converted
