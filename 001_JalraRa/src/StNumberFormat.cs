@@ -17,7 +17,7 @@ namespace JalraRa
             NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
             return new StNumberFormat
             {
-                DecimalSeparator = Text("decimalSeparator") ?? nfi.NumberDecimalSeparator,
+                DecimalSeparator = Text("decimalSeparator") is { Length: > 0 } d ? d : nfi.NumberDecimalSeparator,
                 GroupSeparator = Text("groupSeparator") ?? nfi.NumberGroupSeparator,
             };
         }
