@@ -40,7 +40,7 @@ namespace JalraRa
             btnCancel.Size = new Size(90, 27);
             btnCancel.TabIndex = 2;
             panelOkCancel.Dock = DockStyle.Bottom;
-            panelOkCancel.Height = 44;
+            panelOkCancel.Size = new Size(900, 44);   // před vložením tlačítek: Mono počítá ukotvení vpravo od velikosti rodiče
             panelOkCancel.Controls.Add(pictureLogo);
             panelOkCancel.Controls.Add(btnOK);
             panelOkCancel.Controls.Add(btnCancel);
@@ -62,12 +62,17 @@ namespace JalraRa
             gridView.BorderStyle = BorderStyle.None;
             gridView.CellBorderStyle = DataGridViewCellBorderStyle.None;
             gridView.Columns.Add(new DataGridViewTextBoxColumn { Name = "title", ReadOnly = true, FillWeight = 45, SortMode = DataGridViewColumnSortMode.NotSortable });
-            gridView.Columns.Add(new DataGridViewTextBoxColumn { Name = "actValue", FillWeight = 55, SortMode = DataGridViewColumnSortMode.NotSortable });
+            gridView.Columns.Add(new DataGridViewTextBoxColumn { Name = "actValue", ValueType = typeof(string), FillWeight = 55, SortMode = DataGridViewColumnSortMode.NotSortable });
             gridView.TabIndex = 0;
             gridView.CellValueChanged += GridView_CellValueChanged;
             gridView.CellFormatting += GridView_CellFormatting;
             gridView.CellPainting += GridView_CellPainting;
             gridView.Paint += GridView_Paint;
+            gridView.EditMode = DataGridViewEditMode.EditOnKeystrokeOrF2;
+            gridView.CurrentCellChanged += GridView_CurrentCellChanged;
+            gridView.CellClick += GridView_CellClick;
+            gridView.CellBeginEdit += GridView_CellBeginEdit;
+            gridView.Leave += (s, e) => gridView.EndEdit();
             panelGridView.Dock = DockStyle.Fill;
             panelGridView.Controls.Add(gridView);
 
@@ -88,6 +93,7 @@ namespace JalraRa
             panelHelpMain.Controls.Add(rtfHelp);
             panelHelpMain.Controls.Add(rtfMinMax);
             panelHelpMain.Controls.Add(panelHelpView);
+            panelHelpMain.Resize += (s, e) => ChangeSize();
 
             splitMain.Dock = DockStyle.Fill;
             splitMain.Size = new Size(884, 548);
@@ -113,6 +119,7 @@ namespace JalraRa
             StartPosition = FormStartPosition.Manual;
             Name = "JalraRaDialog";
             ResumeLayout(false);
+            PerformLayout();
         }
     }
 }
