@@ -391,6 +391,8 @@ namespace JalraRa
         private void TreeCategories_DrawNode(object sender, DrawTreeNodeEventArgs e)
         {
             if (e.Node == null) return;
+            // Mono podklad uzlu před kreslením vyplní bíle
+            using (SolidBrush back = new SolidBrush(e.Node.TreeView.BackColor)) e.Graphics.FillRectangle(back, Rectangle.Union(e.Bounds, e.Node.Bounds));
             if ((e.State & TreeNodeStates.Selected) == 0)
             {
                 e.DrawDefault = true;
