@@ -3,12 +3,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using JalraRa;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace JalraRa.Tests
 {
     /// <summary>The settings dialog as the host opens it: definitions, stores, Show, typed values, OK / Cancel.</summary>
-    public class DialogTests : IDisposable
+    public class DialogTests : TestBase
     {
         internal sealed class MemStore : IStVariableStore
         {
@@ -41,16 +39,12 @@ namespace JalraRa.Tests
         private readonly MemStore m_ws = new MemStore(), m_reg = new MemStore(), m_dwg = new MemStore();
         private JalraRaDialog m_dlg;
 
-        public DialogTests()
-        {
-            StVariables.Clear();
-            StVariables.Load(Definitions, "test");
-        }
+        public DialogTests() => StVariables.Load(Definitions, "test");
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (m_dlg != null && !m_dlg.IsDisposed) m_dlg.Dispose();
-            StVariables.Clear();
+            base.Dispose();
         }
 
         private JalraRaDialog Open(string target = "basic", string about = null)
