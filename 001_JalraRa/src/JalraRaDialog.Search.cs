@@ -170,13 +170,14 @@ namespace JalraRa
             m_searchList.BeginUpdate();
             m_searchList.Items.Clear();
             foreach (SearchHit hit in m_hits) m_searchList.Items.Add(hit.Title);
-            if (m_hits.Count > 0) m_searchList.SelectedIndex = 0;
             m_searchList.EndUpdate();
             m_searchHeader.Text = m_hits.Count > 0
                 ? string.Format(StLng.Get("dlgVars_searchHits"), m_hits.Count) : StLng.Get("dlgVars_searchNone");
             SearchPlace();
             m_searchPopup.Visible = m_popupOpen = true;
             m_searchPopup.BringToFront();
+            // Selected only once the list has its size: Mono fails on an item of a list with no height.
+            if (m_hits.Count > 0) m_searchList.SelectedIndex = 0;
         }
 
         /// <summary>Kategorie a jejich viditelné proměnné v pořadí stromu; place = titulek nadřazené kategorie.</summary>
@@ -244,8 +245,10 @@ namespace JalraRa
         private void SearchChoose(int index)
         {
             if (index < 0 || index >= m_hits.Count) return;
-            SearchClose();
+            // Closed after the tree has unfolded: Mono moves the rows below an unfolding node by
+            // copying pixels, and would copy the list's border with them.
             SelectTarget(m_hits[index].Target);
+            SearchClose();
             gridView.Focus();
         }
 
