@@ -295,6 +295,7 @@ namespace JalraRa
             ApplyTexts();
             FillTree();
             InitSearch();
+            InitButton();
         }
 
         /// <summary>Zaznamená změnu jedné proměnné: vrátí-li se hodnota na původní, ze změněných se odstraní.

@@ -114,6 +114,8 @@ internal class StPopup : Form
         if (rectPopupScreen.Right > scr.Right) rectPopupScreen.X = scr.Right - rectPopupScreen.Width;
         else if (rectPopupScreen.Left < scr.Left) rectPopupScreen.X = scr.Left;
         Point pt = rectPopupScreen.Location;
+        // Mono draws no transparency key, so there the form shrinks to the grid alone.
+        if (Type.GetType("Mono.Runtime") != null) Bounds = rectPopupScreen;
         // The form covers the screen, so screen coordinates are turned into form-client
         // coordinates for the grid.
         pt.X -= Location.X; pt.Y -= Location.Y;
