@@ -3,10 +3,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using JalraRa;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>The value button's editors, driven through the dialog's own grid and popups.</summary>
-public class PopupTests : IDisposable
+[Collection("WinForms")]
+public class PopupTests : TestBase
 {
     private const string Defs = @"{""categories"":[{""name"":""ptCat"",""rows"":[
  {""name"":""ptChoice"",""type"":""int"",""choose"":{""1"":""ptOne"",""2"":""ptTwo"",""3"":""ptThree""},""default"":1,""max"":2},
@@ -24,7 +23,6 @@ public class PopupTests : IDisposable
 
     public PopupTests()
     {
-        StVariables.Clear();
         StVariables.Load(Defs, "PopupTests");
         foreach (StVariable v in StVariables.All.Values) v.Value = StVariable.Copy(v.Default);
         m_dlg = new JalraRaDialog();
@@ -33,12 +31,13 @@ public class PopupTests : IDisposable
         Pump();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         foreach (Form f in Application.OpenForms.OfType<StPopup>().ToList()) f.Close();
         m_dlg.Close();
         m_dlg.Dispose();
         Pump();
+        base.Dispose();
     }
 
     private static void Pump()
@@ -48,9 +47,9 @@ public class PopupTests : IDisposable
 
     private static object Call(object o, Type t, string name, params object[] args) => t.GetMethod(name, Any).Invoke(o, args);
     private static object Field(object o, string name) => (o as Type ?? o.GetType()).GetField(name, Any).GetValue(o is Type ? null : o);
-    private static StVariable Var(string name) => StVariables.All[name];
+    private static StVariable V(string name) => StVariables.All[name];
 
-    private int Row(string name) => Enumerable.Range(0, m_grid.Rows.Count).First(r => (string)m_grid[0, r].Value == StLng.Get(Var(name).TitleKey));
+    private int Row(string name) => Enumerable.Range(0, m_grid.Rows.Count).First(r => (string)m_grid[0, r].Value == StLng.Get(V(name).TitleKey));
 
     private DataGridViewCell Select(string name)
     {
@@ -101,7 +100,7 @@ public class PopupTests : IDisposable
         Assert.Equal(new[] { "ptOne", "ptTwo", "ptThree" }, Inner(list).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Name"].Value));
         ClickRow(list, 1, 1);
         Pump();
-        Assert.Equal(2, Var("ptChoice").Value);
+        Assert.Equal(2, V("ptChoice").Value);
         Assert.Equal(2, cell.Value);
         Assert.Equal(1, m_dlg.ChangedValues["ptChoice"]);
         Assert.Empty(Application.OpenForms.OfType<StPopup>());
@@ -112,11 +111,11 @@ public class PopupTests : IDisposable
     {
         ClickRow(Open<StPopupList>("ptChoice"), 2, 1);   // 3 is over the maximum 2
         Pump();
-        Assert.Equal(1, Var("ptChoice").Value);
+        Assert.Equal(1, V("ptChoice").Value);
         Assert.Equal(1, m_grid.CurrentCell.Value);
         Assert.False(m_dlg.ChangedValues.ContainsKey("ptChoice"));
         RichTextBox err = (RichTextBox)Field(m_dlg, "rtfMinMax");
-        Assert.Contains(StLng.Get(new StVariableException("var_errAboveMax", Var("ptChoice").ToDisplay(2))), err.Text);
+        Assert.Contains(StLng.Get(new StVariableException("var_errAboveMax", V("ptChoice").ToDisplay(2))), err.Text);
     }
 
     [Fact]
@@ -128,11 +127,11 @@ public class PopupTests : IDisposable
         StPopupCheck check = Application.OpenForms.OfType<StPopupCheck>().Single();
         ClickRow(check, 1, 2);
         ClickRow(check, 2, 2);
-        Assert.Equal(1, Var("ptFlags").Value);   // taken when the popup ends
+        Assert.Equal(1, V("ptFlags").Value);   // taken when the popup ends
         ClickRow(check, 0, 2);
         check.Close();
         Pump();
-        Assert.Equal(6, Var("ptFlags").Value);
+        Assert.Equal(6, V("ptFlags").Value);
         Assert.True(m_dlg.ChangedValues.ContainsKey("ptFlags"));
     }
 
@@ -143,7 +142,7 @@ public class PopupTests : IDisposable
         Inner(point)[1, 1].Value = "5.5";
         point.Close();
         Pump();
-        Assert.Equal(new[] { 1, 5.5, 3 }, (double[])Var("ptPoint").Value);
+        Assert.Equal(new[] { 1, 5.5, 3 }, (double[])V("ptPoint").Value);
         Assert.True(m_dlg.ChangedValues.ContainsKey("ptPoint"));
     }
 
@@ -167,7 +166,7 @@ public class PopupTests : IDisposable
         timer.Dispose();
         Pump();
         Assert.True(seen);
-        Assert.Equal(1, ((StColor)Var("ptColor").Value).ColorIndex);
+        Assert.Equal(1, ((StColor)V("ptColor").Value).ColorIndex);
         Assert.True(m_dlg.ChangedValues.ContainsKey("ptColor"));
     }
 
@@ -178,7 +177,7 @@ public class PopupTests : IDisposable
         Assert.Equal(JalraRaDialog.InstalledFonts.Length, Inner(list).Rows.Count);
         ClickRow(list, 0, 1);
         Pump();
-        Assert.Equal(JalraRaDialog.InstalledFonts[0], Var("ptFont").Value);
+        Assert.Equal(JalraRaDialog.InstalledFonts[0], V("ptFont").Value);
     }
 
     [Fact]
@@ -186,10 +185,10 @@ public class PopupTests : IDisposable
     {
         Press(CellCentre("ptBool"));
         Pump();
-        Assert.Equal(true, Var("ptBool").Value);
+        Assert.Equal(true, V("ptBool").Value);
         Select("ptBool");
         Key(Keys.Space);
-        Assert.Equal(false, Var("ptBool").Value);
+        Assert.Equal(false, V("ptBool").Value);
         Assert.False(m_dlg.ChangedValues.ContainsKey("ptBool"));
     }
 
@@ -199,7 +198,7 @@ public class PopupTests : IDisposable
         Press(CellCentre("ptLockedBool"));
         Select("ptLockedBool");
         Key(Keys.Space);
-        Assert.Equal(false, Var("ptLockedBool").Value);
+        Assert.Equal(false, V("ptLockedBool").Value);
         Select("ptLockedChoice");
         Assert.Null(Field(m_dlg, "m_btnCell"));
         Key(Keys.F4);
@@ -212,7 +211,7 @@ public class PopupTests : IDisposable
     {
         Open<StPopupList>("ptChoice");
         Cursor.Position = m_dlg.TreeForTest.PointToScreen(new Point(5, 5));
-        Message m = Message.Create(m_dlg.TreeForTest.Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
+        var m = System.Windows.Forms.Message.Create(m_dlg.TreeForTest.Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
         Application.FilterMessage(ref m);
         Pump();
         Assert.Empty(Application.OpenForms.OfType<StPopup>());
@@ -222,7 +221,7 @@ public class PopupTests : IDisposable
         DataGridViewCell cell = m_grid.CurrentCell;
         Point p = CellCentre("ptChoice");
         Cursor.Position = m_grid.PointToScreen(p);
-        m = Message.Create(m_grid.Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
+        m = System.Windows.Forms.Message.Create(m_grid.Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
         Application.FilterMessage(ref m);
         Assert.Same(cell, Field(m_dlg, "m_secondClickCell"));
         Press(p);
