@@ -15,10 +15,15 @@ namespace JalraRa
             gridView.MouseLeave += (s, e) => SetBtnState(RightButtonState.Normal);
             gridView.MouseDown += GridView_MouseDown;
             gridView.KeyDown += GridView_KeyDown;
-            // A press on the button opens its editor, not the text edit that a click on the current
-            // cell starts; a bool is only toggled.
-            gridView.CellBeginEdit += (s, e) => e.Cancel = RowVar(e.RowIndex)?.Type == "bool"
-                || (m_btnCell != null && m_btnRect.Contains(gridView.PointToClient(Cursor.Position)));
+            // A press that opened an editor or toggled a bool does not also start the text edit that
+            // a click on the current cell starts; the grid's own handler runs only for an edit that
+            // goes ahead.
+            gridView.CellBeginEdit -= GridView_CellBeginEdit;
+            gridView.CellBeginEdit += (s, e) =>
+            {
+                e.Cancel = m_pressedCell == gridView[e.ColumnIndex, e.RowIndex];
+                if (!e.Cancel) GridView_CellBeginEdit(s, e);
+            };
         }
 
         /// <summary>Tlačítko má aktuální buňka hodnoty s editorem (tag), jen u proměnné, kterou lze měnit.</summary>
@@ -46,12 +51,15 @@ namespace JalraRa
             SetBtnState(m_btnRect.Contains(e.Location) ? RightButtonState.MouseOver : RightButtonState.Normal);
         }
 
+        private DataGridViewCell m_pressedCell;   // buňka, jejíž stisk či mezerník otevřel editor nebo přepnul bool (do další klávesy či stisku)
+
         private void GridView_MouseDown(object sender, MouseEventArgs e)
         {
+            m_pressedCell = null;
             if (e.Button != MouseButtons.Left) return;
-            bool onButton = m_btnCell != null && m_btnRect.Contains(e.Location);
             DataGridView.HitTestInfo hit = gridView.HitTest(e.X, e.Y);
             DataGridViewCell cell = hit.Type == DataGridViewHitTestType.Cell ? gridView[hit.ColumnIndex, hit.RowIndex] : null;
+            bool onButton = m_btnCell != null && m_btnRect.Contains(e.Location);
             // The press that closed a popup on its own cell: on the button it only closes, elsewhere
             // in the cell it starts the text edit.
             if (m_secondClickCell != null)
@@ -60,16 +68,19 @@ namespace JalraRa
                 m_secondClickCell = null;
                 if (same)
                 {
-                    if (!onButton) BeginInvoke(new Action(() => { if (gridView.CurrentCell == cell) gridView.BeginEdit(true); }));
+                    if (onButton) m_pressedCell = cell;
+                    else BeginInvoke(new Action(() => { if (gridView.CurrentCell == cell) gridView.BeginEdit(true); }));
                     return;
                 }
             }
-            if (onButton) OpenEditor();
-            else if (cell != null && cell.OwningColumn.Name == "actValue") ToggleBool(cell);
+            // A press anywhere on the button's cell opens its editor, as on a drop-down list.
+            if (cell != null && cell == m_btnCell) { m_pressedCell = cell; OpenEditor(); }
+            else if (cell != null && cell.OwningColumn.Name == "actValue" && ToggleBool(cell)) m_pressedCell = cell;
         }
 
         private void GridView_KeyDown(object sender, KeyEventArgs e)
         {
+            m_pressedCell = null;
             // F4 and Alt+Down open the editor as they drop down a combo box; Space toggles a bool.
             if (e.KeyCode == Keys.F4 || (e.Alt && e.KeyCode == Keys.Down))
             {
@@ -79,6 +90,7 @@ namespace JalraRa
             else if (e.KeyCode == Keys.Space && !e.Alt && !e.Control && gridView.CurrentCell?.OwningColumn.Name == "actValue")
             {
                 if (!ToggleBool(gridView.CurrentCell)) return;
+                m_pressedCell = gridView.CurrentCell;
             }
             else return;
             e.Handled = true;
@@ -104,6 +116,8 @@ namespace JalraRa
             // The typed-value handler stays detached while an editor writes into the cell; the
             // value is taken once, when the editor ends.
             gridView.CellValueChanged -= GridView_CellValueChanged;
+            // A cancelled text edit may have left the cell empty; the editors start from the value.
+            cell.Value = v.Value;
             if ((string)cell.Tag == TagColor)
             {
                 OpenColorDialog(v, cell, cell.RowIndex);

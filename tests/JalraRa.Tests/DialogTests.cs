@@ -3,8 +3,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using JalraRa;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace JalraRa.Tests
 {
     /// <summary>The settings dialog as the host opens it: definitions, stores, Show, typed values, OK / Cancel.</summary>
