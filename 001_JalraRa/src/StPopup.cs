@@ -49,6 +49,7 @@ internal class StPopup : Form
     }
     protected virtual void SetData()
     {
+        DataGridViewCell current = popup.CurrentCell;
         rectCellScreen = cell.DataGridView.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, true);
         rectCellScreen.Location = cell.DataGridView.PointToScreen(rectCellScreen.Location);
         Rectangle scr = Screen.FromRectangle(rectCellScreen).Bounds;
@@ -121,6 +122,8 @@ internal class StPopup : Form
         pt.X -= Location.X; pt.Y -= Location.Y;
         popup.Location = pt;
         Show(cell.DataGridView.FindForm());
+        // Mono moves the current cell to the first row when the grid gets its handle.
+        if (current != null) popup.CurrentCell = current;
         if (popup.Rows.Count > MaxRows && popup.CurrentCell != null)
             popup.FirstDisplayedScrollingRowIndex = Math.Max(0, popup.CurrentCell.RowIndex - (MaxRows / 2));
         StMouseHook.MouseAction += Popup_MouseEvent;

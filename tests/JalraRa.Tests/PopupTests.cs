@@ -109,10 +109,13 @@ public class PopupTests : TestBase
     [Fact]
     public void RefusedChoiceKeepsTheOldValue()
     {
-        ClickRow(Open<StPopupList>("ptChoice"), 2, 1);   // 3 is over the maximum 2
+        V("ptChoice").Value = 2;
+        StPopupList list = Open<StPopupList>("ptChoice");
+        Assert.Equal(1, Inner(list).CurrentCell.RowIndex);   // the list starts on the current value
+        ClickRow(list, 2, 1);   // 3 is over the maximum 2
         Pump();
-        Assert.Equal(1, V("ptChoice").Value);
-        Assert.Equal(1, m_grid.CurrentCell.Value);
+        Assert.Equal(2, V("ptChoice").Value);
+        Assert.Equal(2, m_grid.CurrentCell.Value);
         Assert.False(m_dlg.ChangedValues.ContainsKey("ptChoice"));
         RichTextBox err = (RichTextBox)Field(m_dlg, "rtfMinMax");
         Assert.Contains(StLng.Get(new StVariableException("var_errAboveMax", V("ptChoice").ToDisplay(2))), err.Text);
