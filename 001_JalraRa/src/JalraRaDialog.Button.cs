@@ -31,7 +31,7 @@ namespace JalraRa
         {
             DataGridViewCell cell = gridView.CurrentCell;
             StVariable v = cell == null || cell.OwningColumn.Name != "actValue" ? null : RowVar(cell.RowIndex);
-            DataGridViewCell btn = v != null && !v.IsGroup && v.Mode != "readonly" && cell.Tag is string ? cell : null;
+            DataGridViewCell btn = v != null && v.Mode != "readonly" && cell.Tag is string ? cell : null;
             if (btn == m_btnCell) return;
             m_btnCell = btn;
             m_btnState = RightButtonState.Normal;
@@ -100,7 +100,7 @@ namespace JalraRa
         private bool ToggleBool(DataGridViewCell cell)
         {
             StVariable v = RowVar(cell.RowIndex);
-            if (v == null || v.IsGroup || v.Type != "bool" || v.Mode == "readonly") return false;
+            if (v == null || v.Type != "bool" || v.Mode == "readonly") return false;
             TakeValue(v, cell, !(v.Value is bool b && b), v.Value);
             return true;
         }
