@@ -49,6 +49,7 @@ internal class StPopup : Form
     }
     protected virtual void SetData()
     {
+        DataGridViewCell current = popup.CurrentCell;
         rectCellScreen = cell.DataGridView.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, true);
         rectCellScreen.Location = cell.DataGridView.PointToScreen(rectCellScreen.Location);
         Rectangle scr = Screen.FromRectangle(rectCellScreen).Bounds;
@@ -114,11 +115,15 @@ internal class StPopup : Form
         if (rectPopupScreen.Right > scr.Right) rectPopupScreen.X = scr.Right - rectPopupScreen.Width;
         else if (rectPopupScreen.Left < scr.Left) rectPopupScreen.X = scr.Left;
         Point pt = rectPopupScreen.Location;
+        // Mono draws no transparency key, so there the form shrinks to the grid alone.
+        if (Type.GetType("Mono.Runtime") != null) Bounds = rectPopupScreen;
         // The form covers the screen, so screen coordinates are turned into form-client
         // coordinates for the grid.
         pt.X -= Location.X; pt.Y -= Location.Y;
         popup.Location = pt;
         Show(cell.DataGridView.FindForm());
+        // Mono moves the current cell to the first row when the grid gets its handle.
+        if (current != null) popup.CurrentCell = current;
         if (popup.Rows.Count > MaxRows && popup.CurrentCell != null)
             popup.FirstDisplayedScrollingRowIndex = Math.Max(0, popup.CurrentCell.RowIndex - (MaxRows / 2));
         StMouseHook.MouseAction += Popup_MouseEvent;
