@@ -429,6 +429,8 @@ namespace JalraRa
 			int helpHeight = HelpHeightValue;
 			// Old fonts are disposed before being replaced. FillHelpPanel at the end redraws the
 			// help text with the new ones.
+			// The boxes are emptied first, so no text keeps a font that is disposed here.
+			rtfStatus.Clear(); rtfHelp.Clear(); rtfMinMax.Clear();
 			m_fontHelp?.Dispose();
 			m_fontHelpBold?.Dispose();
 			m_fontHelpItalic?.Dispose();

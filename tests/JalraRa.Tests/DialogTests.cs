@@ -66,10 +66,12 @@ namespace JalraRa.Tests
         private DataGridViewCell Cell(string name) => m_dlg.GridForTest.Rows[Row(name)].Cells["actValue"];
 
         /// <summary>Typing into the value cell: edit, text, Enter.</summary>
-        private void Type(string name, string text)
+        private void Type(string name, string text) => Type(Cell(name), text);
+
+        private void Type(DataGridViewCell cell, string text)
         {
             DataGridView grid = m_dlg.GridForTest;
-            grid.CurrentCell = Cell(name);
+            grid.CurrentCell = cell;
             Assert.True(grid.BeginEdit(true));
             grid.EditingControl.Text = text;
             grid.NotifyCurrentCellDirty(true);
@@ -121,6 +123,19 @@ namespace JalraRa.Tests
             Assert.Contains(All(m_dlg).OfType<RichTextBox>(), r => r.Text == error);
             Type("tSize", "abc");
             Assert.Equal(42, StVariables.All["tSize"].Value);
+        }
+
+        [Fact]
+        public void LookVariables_TypedValues_ResizeHelpPanelAndFont()
+        {
+            StVariables.Clear();
+            StVariables.Load(@"{ ""categories"": [ { ""name"": ""look"", ""rows"": [
+                { ""name"": ""dlgHelpFont"", ""type"": ""real"", ""default"": 8.5 },
+                { ""name"": ""dlgHelpHeight"", ""type"": ""int"", ""default"": 85 } ] } ] }", "look");
+            Open("look");
+            Type(m_dlg.GridForTest.Rows[0].Cells["actValue"], "12");
+            Type(m_dlg.GridForTest.Rows[1].Cells["actValue"], "150");
+            Assert.Equal((150, 150, 12f), (m_dlg.LookForTest.Height, m_dlg.LookForTest.ViewWidth, m_dlg.LookForTest.FontSize));
         }
 
         [Fact]
