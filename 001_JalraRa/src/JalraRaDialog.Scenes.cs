@@ -15,8 +15,8 @@ namespace JalraRa
             int gs = grips.Item1;
             int fill = (int)DynNumber("dynGripFill", 25);
             float gpen = (float)DynNumber("dynGripPen", 1.6);
-            PointF c = new PointF(42 * s, 46 * s);
-            float a = 28 * s, b = 18 * s, f = (float)Math.Sqrt(a * a - b * b);
+            PointF c = new PointF(42.5f * s, 47 * s);
+            float a = 33 * s, b = 27 * s, f = (float)Math.Sqrt(a * a - b * b);
             using (Pen p = new Pen(Color.FromArgb(200, 200, 200), 1.5f))
                 g.DrawEllipse(p, c.X - a, c.Y - b, 2 * a, 2 * b);
             PointF[] at = { new PointF(c.X - a, c.Y), new PointF(c.X, c.Y - b),
@@ -34,13 +34,15 @@ namespace JalraRa
             for (int i = 0; i < at.Length; i++) GripSquare(g, at[i].X, at[i].Y, gs, col[i], fill, gpen);
             GripSquare(g, f1.X, f1.Y, gs, grips.Item2, fill, gpen);
             GripSquare(g, f2.X, f2.Y, gs, grips.Item2, fill, gpen);
-            // Čísla gripů vlevo nad gripem, s obrysem (jako písmena částí křivky).
+            // Čísla gripů s obrysem (jako písmena částí křivky): nad gripy na hlavní ose, vlevo od
+            // gripů na vedlejší.
             RectangleF num = RectangleF.Empty;
             using (Font font = new Font("Segoe UI", (float)DynNumber("dynNumberSize", 12), FontStyle.Bold, GraphicsUnit.Pixel))
                 for (int i = 0; i < at.Length; i++)
                 {
                     SizeF sz = g.MeasureString((i + 1).ToString(), font);
-                    PointF p = new PointF(at[i].X - gs - sz.Width + 2, at[i].Y - gs - sz.Height + 2);
+                    PointF p = i % 2 == 0 ? new PointF(at[i].X - sz.Width / 2, at[i].Y - gs - sz.Height)
+                        : new PointF(at[i].X - gs - sz.Width - 2, at[i].Y - sz.Height / 2);
                     Letter(g, (i + 1).ToString(), p);
                     if (i == 0) num = new RectangleF(p, sz);
                 }
@@ -86,7 +88,7 @@ namespace JalraRa
             using (Pen p = new Pen(Color.FromArgb(200, 200, 200), 1.5f))
                 g.DrawBezier(p, 4 * s, 70 * s, 30 * s, 10 * s, 55 * s, 80 * s, 82 * s, 20 * s);
             StNumberFormat fmt = StNumberFormat.FromVariables();
-            string[] items = { "a = " + fmt.Format(1250, 0), "b = " + fmt.Format(750, 0), "R = " + fmt.Format(135, 1) };
+            string[] items = { fmt.Format(1250, 0), fmt.Format(750, 0), fmt.Format(135, 1) };
             float opacity = (float)Math.Max(0, Math.Min(100, DynNumber("dynPopupOpacity", 90))) / 100;
             Color back = DynColor("dynPopupBack", Color.FromArgb(45, 45, 48));
             RectangleF box, hot, text;
@@ -94,7 +96,10 @@ namespace JalraRa
             {
                 float w = 0, h = f.GetHeight(g) + 4;
                 foreach (string it in items) w = Math.Max(w, g.MeasureString(it, f).Width);
-                box = new RectangleF(20 * s, 22 * s, w + 12, items.Length * h + 4);
+                // Nabídka vpravo dole od místa (20, 22), ale celá v náhledu, pokud se vejde.
+                box = new RectangleF(0, 0, w + 26, items.Length * h + 4);
+                box.X = Math.Max(2, Math.Min(20 * s, 85 * s - box.Width - 3));
+                box.Y = Math.Max(2, Math.Min(22 * s, 85 * s - box.Height - 3));
                 hot = new RectangleF(box.X + 2, box.Y + 2 + h, box.Width - 4, h);
                 using (SolidBrush b = new SolidBrush(Color.FromArgb((int)(back.A * opacity + 0.5f), back))) g.FillRectangle(b, box);
                 using (SolidBrush b = new SolidBrush(DynColor("dynPopupHot", Color.FromArgb(0, 122, 204)))) g.FillRectangle(b, hot);
@@ -104,7 +109,7 @@ namespace JalraRa
                         g.DrawString(items[i], f, b, box.X + 6, box.Y + 4 + i * h);
                 text = new RectangleF(box.X + 6, box.Y + 4, g.MeasureString(items[0], f).Width, h - 4);
             }
-            DrawCursor(g, hot.X + hot.Width * 0.6f, hot.Y + hot.Height * 0.6f);
+            DrawCursor(g, hot.Right - 12, hot.Y + hot.Height / 2);
             if (sel == "dynPopupHot") return hot;
             if (sel == "dynPopupText" || sel == "dynPopupTextSize") return text;
             return box;
@@ -120,10 +125,10 @@ namespace JalraRa
             var grips = CurrentGrips();
             GripSquare(g, grip.X, grip.Y, grips.Item1, grips.Item4, (int)DynNumber("dynGripFill", 25), (float)DynNumber("dynGripPen", 1.6));
             string val = StNumberFormat.FromVariables().Format(32.5, 2);
-            ValueBox(g, val, new PointF(grip.X, 28 * s), Color.Gray);
+            ValueBox(g, val, new PointF(grip.X, 25 * s), Color.Gray);
             SizeF vs;
             using (Font f = new Font("Segoe UI", 11, FontStyle.Regular, GraphicsUnit.Pixel)) vs = g.MeasureString(val, f);
-            RectangleF value = new RectangleF(grip.X - vs.Width / 2 - 2, 28 * s - vs.Height / 2, vs.Width + 4, vs.Height);
+            RectangleF value = new RectangleF(grip.X - vs.Width / 2 - 2, 25 * s - vs.Height / 2, vs.Width + 4, vs.Height);
             float bs = Math.Max(8, (float)DynNumber("dynButtonSize", 18)), gap = 4;
             float x0 = grip.X - 1.5f * bs - gap, y0 = 50 * s;
             Color back = DynColor("dynButtonBack", Color.FromArgb(60, 60, 64));
@@ -144,7 +149,6 @@ namespace JalraRa
             DrawCursor(g, btn[1].X + bs * 0.6f, btn[1].Y + bs * 0.6f);
             if (sel == "dynExValueBack") return value;
             if (sel == "dynButtonHot") return btn[1];
-            if (sel == "dynButtonBack") return RectangleF.Union(btn[0], btn[2]);
             return new RectangleF(btn[0].X, y0, btn[2].Right - btn[0].X, bs);
         }
 
