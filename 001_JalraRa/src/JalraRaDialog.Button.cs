@@ -15,15 +15,6 @@ namespace JalraRa
             gridView.MouseLeave += (s, e) => SetBtnState(RightButtonState.Normal);
             gridView.MouseDown += GridView_MouseDown;
             gridView.KeyDown += GridView_KeyDown;
-            // A press that opened an editor or toggled a bool does not also start the text edit that
-            // a click on the current cell starts; the grid's own handler runs only for an edit that
-            // goes ahead.
-            gridView.CellBeginEdit -= GridView_CellBeginEdit;
-            gridView.CellBeginEdit += (s, e) =>
-            {
-                e.Cancel = m_pressedCell == gridView[e.ColumnIndex, e.RowIndex];
-                if (!e.Cancel) GridView_CellBeginEdit(s, e);
-            };
         }
 
         /// <summary>Tlačítko má aktuální buňka hodnoty s editorem (tag), jen u proměnné, kterou lze měnit.</summary>

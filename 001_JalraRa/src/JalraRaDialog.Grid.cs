@@ -117,7 +117,9 @@ namespace JalraRa
         private void GridView_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
         {
             DataGridViewCell cell = gridView[e.ColumnIndex, e.RowIndex];
-            if (cell.Value == null || cell.Value is string) return;
+            // A press that opened an editor or toggled a bool does not also start the text edit.
+            e.Cancel = cell == m_pressedCell;
+            if (e.Cancel || cell.Value == null || cell.Value is string) return;
             bool was = m_refreshing;
             m_refreshing = true;
             cell.Value = null;
