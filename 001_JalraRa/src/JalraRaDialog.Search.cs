@@ -10,23 +10,12 @@ namespace JalraRa
 {
     public partial class JalraRaDialog
     {
-        /// <summary>Pole hledání: Enter a Escape (je-li co mazat) si nechá pro sebe, prázdné ukazuje šedou nápovědu.</summary>
+        /// <summary>Pole hledání: Enter a Escape (je-li co mazat) si nechá pro sebe.</summary>
         private sealed class StSearchBox : TextBox
         {
-            public string Hint = "";
-
             // Escape in an empty box is left to the dialog, so it still cancels it.
             protected override bool IsInputKey(Keys keyData)
                 => keyData == Keys.Escape ? TextLength > 0 : keyData == Keys.Enter || base.IsInputKey(keyData);
-
-            protected override void WndProc(ref Message m)
-            {
-                base.WndProc(ref m);
-                if (m.Msg != 0x000F || TextLength > 0) return;   // WM_PAINT: nápověda přes prázdné pole
-                using (Graphics g = CreateGraphics())
-                    TextRenderer.DrawText(g, Hint, Font, ClientRectangle, StTheme.Disabled, BackColor,
-                        TextFormatFlags.NoPadding | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
-            }
         }
 
         /// <summary>Nalezená proměnná nebo kategorie: název pro SelectTarget, zobrazený titulek, shoda v něm
@@ -43,8 +32,7 @@ namespace JalraRa
             m_searchBold = new Font(Font, FontStyle.Bold);
             m_searchBox = new StSearchBox
             {
-                Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, BackColor = StTheme.Box, ForeColor = StTheme.Value,
-                Hint = StLng.Get("dlgVars_searchHint")
+                Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, BackColor = StTheme.Box, ForeColor = StTheme.Value
             };
             m_searchIcon = new Label { Dock = DockStyle.Left, Width = 24, BackColor = StTheme.Box };
             m_searchIcon.Paint += SearchIcon_Paint;

@@ -293,9 +293,9 @@ namespace JalraRa
             panelHelpView.Paint += PanelHelpView_Paint;
             ApplyDialogLook();
             ApplyTexts();
+            InitButton();
             FillTree();
             InitSearch();
-            InitButton();
         }
 
         /// <summary>Zaznamená změnu jedné proměnné: vrátí-li se hodnota na původní, ze změněných se odstraní.

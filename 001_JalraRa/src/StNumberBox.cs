@@ -39,7 +39,6 @@ internal class StNumberBox : UserControl
     const int timerTick2 = 100;
     const int timerTick3 = 50;
     const int timerChange = 1000;
-    const int pageSteps = 10;
     EventHandler eventHandlerTime;
     private IContainer components;
     private System.Windows.Forms.Timer timer1;
@@ -93,10 +92,10 @@ internal class StNumberBox : UserControl
         return (int)r;
     }
     /// <summary>
-    /// Moves by count steps or list items; past an end it wraps round when IsCycling and
-    /// wrap is asked for (single steps), otherwise it stops at the end.
+    /// Moves by count steps or list items; past an end it wraps round when IsCycling, otherwise
+    /// it stops at the end.
     /// </summary>
-    private void Move(int count, bool wrap)
+    private void Move(int count)
     {
         if (readOnly) return;
         TakeText();
@@ -107,15 +106,15 @@ internal class StNumberBox : UserControl
             int ind = items.IndexOf(actValue);
             if (ind < 0) ind = count > 0 ? -1 : items.Count;
             ind += count;
-            if (ind >= items.Count) ind = wrap && isCycling ? 0 : items.Count - 1;
-            else if (ind < 0) ind = wrap && isCycling ? items.Count - 1 : 0;
+            if (ind >= items.Count) ind = isCycling ? 0 : items.Count - 1;
+            else if (ind < 0) ind = isCycling ? items.Count - 1 : 0;
             ActValue = items[ind];
         }
         else
         {
             long v = actValue + (long)count * (int)stepOrList;
-            if (v > maxValue) v = wrap && isCycling ? minValue : maxValue;
-            else if (v < minValue) v = wrap && isCycling ? maxValue : minValue;
+            if (v > maxValue) v = isCycling ? minValue : maxValue;
+            else if (v < minValue) v = isCycling ? maxValue : minValue;
             ActValue = (int)v;
         }
     }
@@ -144,10 +143,8 @@ internal class StNumberBox : UserControl
     {
         switch (e.KeyCode)
         {
-            case Keys.Up: Move(1, true); break;
-            case Keys.Down: Move(-1, true); break;
-            case Keys.PageUp: Move(pageSteps, false); break;
-            case Keys.PageDown: Move(-pageSteps, false); break;
+            case Keys.Up: Move(1); break;
+            case Keys.Down: Move(-1); break;
             case Keys.Enter: if (!readOnly) TakeText(); break;
             default: return;
         }
@@ -177,7 +174,7 @@ internal class StNumberBox : UserControl
     private void Wheel(int delta)
     {
         if ((state & FlagMouseOver) != FlagMouseOver) return;
-        Move(delta > 0 ? 1 : -1, true);
+        Move(delta > 0 ? 1 : -1);
     }
     /// <summary>
     /// Hover covers the text part too, so the arrows stay shown over it.
@@ -244,8 +241,8 @@ internal class StNumberBox : UserControl
     {
         base.OnMouseDown(e);
         if (e.Button != MouseButtons.Left || readOnly) return;
-        if (rectArrowUp.Contains(e.Location)) { mousePosition = 'U'; Move(1, true); }
-        else if (rectArrowDown.Contains(e.Location)) { mousePosition = 'D'; Move(-1, true); }
+        if (rectArrowUp.Contains(e.Location)) { mousePosition = 'U'; Move(1); }
+        else if (rectArrowDown.Contains(e.Location)) { mousePosition = 'D'; Move(-1); }
         else { mousePosition = 'N'; return; }
         // First repeat after 300 ms, faster after one second of holding.
         StopRepeat(); eventHandlerTime = timer1_Tick;
@@ -288,7 +285,7 @@ internal class StNumberBox : UserControl
     }
     private void timer1_Tick(object sender, EventArgs e)
     {
-        Move(mousePosition == 'U' ? 1 : -1, true);
+        Move(mousePosition == 'U' ? 1 : -1);
         TimeSpan ts = DateTime.Now - (DateTime)timer1.Tag;
         timer1.Interval = ts.TotalMilliseconds < timerChange ? timerTick2 : timerTick3;
     }
@@ -385,8 +382,7 @@ internal class StNumberBox : UserControl
         set
         {
             if (value is int step) stepOrList = Math.Max(1, step);
-            else if (value is List<int> list && list.Count > 0) stepOrList = list.Distinct().OrderBy(i => i).ToList();
-            else throw new ArgumentException("The step must be an int or a non-empty List<int>.", nameof(value));
+            else if (value is List<int> list) stepOrList = list.Distinct().OrderBy(i => i).ToList();
             ActValue = actValue;
         }
     }

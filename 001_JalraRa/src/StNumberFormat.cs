@@ -36,27 +36,17 @@ namespace JalraRa
         public string Format(double value, int decimals) =>
             value.ToString("N" + Math.Max(0, decimals), Info);
 
-        /// <summary>The value with all its digits (round trip), grouped.</summary>
-        public string FormatExact(double value)
-        {
-            string r = value.ToString("R", CultureInfo.InvariantCulture);
-            // Exponent forms and NaN/infinity are only given the decimal separator.
-            if (r.IndexOfAny(new[] { 'E', 'N', 'I', '∞' }) >= 0) return r.Replace(".", DecimalSeparator);
-            int dot = r.IndexOf('.');
-            string whole = dot < 0 ? r : r.Substring(0, dot);
-            string grouped = double.Parse(whole, CultureInfo.InvariantCulture).ToString("#,0", Info);
-            if (whole.StartsWith("-") && !grouped.StartsWith("-")) grouped = "-" + grouped;  // -0.5
-            return dot < 0 ? grouped : grouped + DecimalSeparator + r.Substring(dot + 1);
-        }
+        /// <summary>The value with all its digits (round trip), not grouped, so that Parse reads it back.</summary>
+        public string FormatExact(double value) =>
+            value.ToString("R", CultureInfo.InvariantCulture).Replace(".", DecimalSeparator);
 
-        /// <summary>Typed or shown number made ready for invariant parsing: no grouping, '.' as the decimal separator.</summary>
+        /// <summary>Typed or shown number made ready for invariant parsing: no spaces, '.' as the decimal separator.</summary>
         public static string CleanNumber(string text)
         {
             if (text == null) return null;
-            StNumberFormat f = FromVariables();
             string s = text.Replace(" ", "").Replace("\u00A0", "").Replace("\u202F", "");
-            if (f.GroupSeparator.Trim().Length > 0 && f.GroupSeparator != f.DecimalSeparator) s = s.Replace(f.GroupSeparator, "");
-            return f.DecimalSeparator.Length > 0 ? s.Replace(f.DecimalSeparator, ".") : s;
+            string d = FromVariables().DecimalSeparator;
+            return d.Length > 0 ? s.Replace(d, ".") : s;
         }
     }
 }

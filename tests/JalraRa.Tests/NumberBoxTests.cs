@@ -43,8 +43,6 @@ public class NumberBoxTests
     [InlineData("1", 0, 255, false, 10, "ArrowDown", 9)]
     [InlineData("1", 0, 255, false, 10, "Wheel+", 11)]
     [InlineData("1", 0, 255, false, 0, "Wheel-", 0)]
-    [InlineData("1", 0, 255, true, 250, "PageUp", 255)]
-    [InlineData("1", 0, 255, true, 5, "PageDown", 0)]
     [InlineData("5", 0, 100, false, 10, "Up", 15)]
     [InlineData("1,2,5,10,15,20,25,30", 1, 30, false, 5, "Up", 10)]
     [InlineData("1,2,5,10,15,20,25,30", 1, 30, true, 30, "Up", 1)]
@@ -129,14 +127,5 @@ public class NumberBoxTests
         Call(b.Controls.OfType<TextBox>().Single(), "OnKeyDown", new KeyEventArgs(Keys.Up));
         Type(b, "50");
         Assert.Equal((20, 0), (b.ActValue, changed));
-    }
-
-    [Fact]
-    public void BadStepIsRefused()
-    {
-        using var b = new StNumberBox();
-        Assert.Throws<ArgumentException>(() => b.StepOrList = null);
-        Assert.Throws<ArgumentException>(() => b.StepOrList = "5");
-        Assert.Throws<ArgumentException>(() => b.StepOrList = new List<int>());
     }
 }

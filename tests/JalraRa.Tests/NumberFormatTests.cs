@@ -27,12 +27,9 @@ public class NumberFormatTests : TestBase
     }
 
     [Theory]
-    [InlineData(1234567.125, "1.234.567,125")]
-    [InlineData(-1234.0, "-1.234")]
-    [InlineData(-0.5, "-0,5")]
+    [InlineData(1234567.125, "1234567,125")]
     [InlineData(-1.5e-7, "-1,5E-07")]
-    [InlineData(double.NaN, "NaN")]
-    public void FormatExact_KeepsAllDigits(double value, string shown)
+    public void FormatExact_KeepsAllDigitsUngrouped(double value, string shown)
     {
         Separators(",", ".");
         Assert.Equal(shown, StNumberFormat.FromVariables().FormatExact(value));
@@ -49,16 +46,18 @@ public class NumberFormatTests : TestBase
     }
 
     [Theory]
-    [InlineData(",", ".", " 1.234.567,5 ", "1234567.5")]
-    [InlineData(",", ".", "1\u00A0234\u202F567,5", "1234567.5")]
-    [InlineData(".", "'", "1'234.5", "1234.5")]
-    [InlineData(",", ",", "1,5", "1.5")]          // same separators: no grouping removed
-    [InlineData("-", "-", "1,234.5", "1234.5")]   // culture en-US
-    public void CleanNumber_LeavesInvariantText(string dec, string group, string text, string clean)
+    [InlineData("en-US", "-", "-")]
+    [InlineData("cs-CZ", "-", "-")]
+    [InlineData("en-US", ".", ",")]
+    [InlineData("en-US", ",", ".")]
+    public void Parse_ReadsCommaAsDecimalPoint_NoGrouping(string culture, string dec, string group)
     {
+        SetCulture(culture);
         Separators(dec, group);
-        Assert.Equal(clean, StNumberFormat.CleanNumber(text));
-        Assert.Null(StNumberFormat.CleanNumber(null));
+        Load("{'name':'r','type':'real'}", "{'name':'i','type':'int'}");
+        Assert.Equal(1.5, StVariables.All["r"].Parse(" 1,5 "));
+        Assert.Equal(1234.5, StVariables.All["r"].Parse("1\u00A0234\u202F" + StNumberFormat.FromVariables().DecimalSeparator + "5"));
+        Assert.Throws<StVariableException>(() => StVariables.All["i"].Parse("1,234"));
     }
 
     [Theory]
@@ -66,7 +65,7 @@ public class NumberFormatTests : TestBase
     [InlineData("cs-CZ", "-", "-")]
     [InlineData("de-DE", "-", "-")]
     [InlineData("de-DE", ".", "'")]
-    [InlineData("en-US", ",", " ")]
+    [InlineData("en-US", ",", ".")]
     public void Parse_ReadsBackWhatToDisplayWrote(string culture, string dec, string group)
     {
         SetCulture(culture);

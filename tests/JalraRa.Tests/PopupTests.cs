@@ -91,6 +91,8 @@ public class PopupTests : TestBase
     [Fact]
     public void ChoiceFromTheButton()
     {
+        using (var fresh = new JalraRaDialog())   // the first row has its button before the dialog is shown
+            Assert.Equal(Row("ptChoice"), ((DataGridViewCell)Field(fresh, "m_btnCell")).RowIndex);
         DataGridViewCell cell = Select("ptChoice");
         Assert.Same(cell, Field(m_dlg, "m_btnCell"));
         m_grid.Invalidate(); Pump();
