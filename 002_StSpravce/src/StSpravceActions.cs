@@ -48,10 +48,13 @@ internal static class StSpravceActions
         var w = new StActionWindow(key, "spr_upd_intro");
         w.PrimaryButton.Content = StSpravceLng.Get(key);
         w.PrimaryButton.IsEnabled = false;                     // until the server offers something
-        string pack = StSpravceSystem.FindPack(), lng = StSpravceLng.Lng, cad = Cad(cads);
-        string current = StSpravceSystem.InstalledVersion(cad), offer = "";
-        bool damaged = current.Length > 0 && StSpravceSystem.VersionDamaged(cad, current);
-        if (current.Length > 0) w.Para(StSpravceLng.Get(damaged ? "spr_upd_damaged" : "spr_upd_current", current));
+        string lng = StSpravceLng.Lng;
+        // Each CAD keeps its own versions: the one installed there, whether it is damaged, what the server offers for it.
+        var current = cads.ToDictionary(c => c, c => StSpravceSystem.InstalledVersion(c.Cad));
+        var damaged = cads.Where(c => current[c].Length > 0 && StSpravceSystem.VersionDamaged(c.Cad, current[c])).ToList();
+        var offers = new Dictionary<StCadInfo, string>();
+        foreach (var c in cads.Where(c => current[c].Length > 0))
+            w.Para(c.Name + ": " + StSpravceLng.Get(damaged.Contains(c) ? "spr_upd_damaged" : "spr_upd_current", current[c]));
         w.Say(StSpravceLng.Get("spr_checking"));
         _ = Offer();
         w.PrimaryButton.Click += Install;
@@ -59,29 +62,33 @@ internal static class StSpravceActions
 
         async Task Offer()
         {
-            var ver = new byte[256];
-            var msg = new byte[4 * 1024];
-            int important = 0;
-            long size = 0;
-            int res = await Task.Run(() =>
+            string pack = StSpravceSystem.FindPack();
+            foreach (var c in cads)
             {
-                try { return StSpravceNative.stsUpdateInfo(pack, cad, lng, current, ver, ver.Length, out important, out size, msg, msg.Length); }
-                catch (Exception) { return -1; }
-            });
-            offer = StSpravceNative.Text(ver);
-            if (res != 0)
-            {
-                w.Say(Answer(res, msg, "", "spr_upd_fail"), 2);
-                return;
+                var ver = new byte[256];
+                var msg = new byte[4 * 1024];
+                int important = 0;
+                long size = 0;
+                int res = await Task.Run(() =>
+                {
+                    try { return StSpravceNative.stsUpdateInfo(pack, c.Cad, lng, current[c], ver, ver.Length, out important, out size, msg, msg.Length); }
+                    catch (Exception) { return -1; }
+                });
+                if (res != 0)
+                {
+                    w.Say(Answer(res, msg, "", "spr_upd_fail"), 2);
+                    return;
+                }
+                offers[c] = StSpravceNative.Text(ver);
+                if (offers[c].Length > 0) w.Para(c.Name + ": " + StSpravceLng.Get(important != 0 ? "spr_upd_important" : "spr_upd_offer", offers[c], size / 1048576.0));
             }
-            // Nothing newer: a damaged version can still be downloaded again.
-            if (offer.Length == 0 && !damaged)
+            // Nothing newer for any CAD: a damaged version can still be downloaded again.
+            if (!cads.Any(c => offers[c].Length > 0 || damaged.Contains(c)))
             {
-                w.Say(StSpravceLng.Get("spr_upd_none"), 1);
+                w.Say(StSpravceLng.Get(cads.Count == 0 ? "spr_cad_none" : "spr_upd_none"), 1);
                 return;
             }
             w.Say("");
-            if (offer.Length > 0) w.Para(StSpravceLng.Get(important != 0 ? "spr_upd_important" : "spr_upd_offer", offer, size / 1048576.0));
             w.PrimaryButton.IsEnabled = true;
         }
 
@@ -101,39 +108,55 @@ internal static class StSpravceActions
             };
             w.Busy = true;
             w.Say(StSpravceLng.Get("spr_upd_downloading"));
-            // The damaged version goes aside so that it is downloaded anew; FinishAside drops it or puts it back.
-            string? aside = damaged ? StSpravceSystem.MoveVersionAside(cad, current) : null;
-            string now = StSpravceSystem.InstalledVersion(cad), dir = StSpravceSystem.VersionsDir(cad);
+            var rows = new List<string>();
+            string version = "";
+            bool allOk = true;
+            int res = 0;
             var json = new byte[16 * 1024];
-            var download = Task.Run(() =>
+            foreach (var c in cads)
             {
-                try
+                if (offers[c].Length > 0 || damaged.Contains(c))
                 {
-                    Directory.CreateDirectory(dir);
-                    return StSpravceNative.stsDownload(pack, cad, lng, now, dir, json, json.Length);
+                    // The damaged version goes aside so that it is downloaded anew; FinishAside drops it or puts it back.
+                    string? aside = damaged.Contains(c) ? StSpravceSystem.MoveVersionAside(c.Cad, current[c]) : null;
+                    // The pack is looked for after the move: the newest one may have been in the damaged version.
+                    string pack = StSpravceSystem.FindPack(), now = StSpravceSystem.InstalledVersion(c.Cad), dir = StSpravceSystem.VersionsDir(c.Cad);
+                    var download = Task.Run(() =>
+                    {
+                        try
+                        {
+                            Directory.CreateDirectory(dir);
+                            return StSpravceNative.stsDownload(pack, c.Cad, lng, now, dir, json, json.Length);
+                        }
+                        catch (Exception) { return -1; }
+                    });
+                    while (!download.IsCompleted)
+                    {
+                        w.ShowProgress(Progress());
+                        await Task.WhenAny(download, Task.Delay(250));
+                    }
+                    res = await download;
+                    if (aside != null) StSpravceSystem.FinishAside(aside, c.Cad, current[c], res == 0);
+                    if (res != 0) break;
                 }
-                catch (Exception) { return -1; }
-            });
-            while (!download.IsCompleted)
-            {
-                w.ShowProgress(Progress());
-                await Task.WhenAny(download, Task.Delay(250));
+                // Each CAD is registered with the loader of the version now installed for it.
+                string installed = StSpravceSystem.InstalledVersion(c.Cad);
+                bool ok = StSpravceSystem.Register(c, StSpravceSystem.LoaderFromVersion(c.Cad, installed));
+                if (ok) version = installed;
+                allOk &= ok;
+                rows.Add(c.Name + ": " + StSpravceLng.Get(ok ? "spr_upd_done" : "spr_upd_fail", installed));
             }
-            int res = await download;
-            if (aside != null) StSpravceSystem.FinishAside(aside, cad, current, res == 0);
             w.ShowProgress(-1);
             w.Busy = false;
             if (res != 0)
             {
-                w.Say(StSpravceLng.Get(cancelled ? "spr_upd_cancelled" : res == -1 ? "spr_unreachable" : "spr_upd_fail"), 2);
+                rows.Add(StSpravceLng.Get(cancelled ? "spr_upd_cancelled" : res == -1 ? "spr_unreachable" : "spr_upd_fail"));
+                w.Say(string.Join(Separators.Row, rows), 2);
                 return;
             }
-            string installed = StSpravceSystem.InstalledVersion(cad);
-            string? loader = StSpravceSystem.LoaderFromVersion(cad, installed);
-            foreach (var c in cads) StSpravceSystem.Register(c, loader);
-            StSpravceSystem.InstallSelf(installed);
+            StSpravceSystem.InstallSelf(version);
             w.PrimaryButton.IsEnabled = false;
-            w.Say(StSpravceLng.Get("spr_upd_done", installed), 1);
+            w.Say(string.Join(Separators.Row, rows), allOk ? 1 : 2);
         }
     }
 

@@ -7,6 +7,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Media;
 using JalraRa;
 
@@ -123,6 +124,8 @@ public partial class StSpravceWindow : Window
         // to go into the Border.
         win.Content = null;
         var frame = new Border { Background = win.Background, Width = win.Width, Child = content };
+        // The text look StTheme.Apply gave the window is inherited by the content through the frame.
+        foreach (var p in new[] { TextElement.ForegroundProperty, TextElement.FontFamilyProperty, TextElement.FontSizeProperty }) frame.SetValue(p, win.GetValue(p));
         // Without the application resources the detached tree would render with no styles.
         frame.Resources.MergedDictionaries.Add(Application.Current.Resources); // styles
         frame.Measure(new Size(win.Width, double.PositiveInfinity));           // ScrollViewer's height would be 0, else

@@ -114,11 +114,12 @@ public sealed class StSpravceSystemTests : IDisposable
     [Fact]
     public void MoveVersionAside_AndFinishAside_PutTheVersionBackWhenNoneReplacedIt()
     {
-        string dir = Version("BCAD26", "1.0", ("a.dll", "a"));
+        string dir = Version("BCAD26", "1.0", ("a.dll", "a"), ("GallariaBase.stp", "pack"));
         Assert.Null(StSpravceSystem.MoveVersionAside("BCAD26", "9.9"));
         string aside = StSpravceSystem.MoveVersionAside("BCAD26", "1.0");
         Assert.Equal(dir + ".poskozena", aside);
         Assert.False(Directory.Exists(dir));
+        Assert.Equal(Path.Combine(aside, "GallariaBase.stp"), StSpravceSystem.FindPack());   // the pack the download gets
         StSpravceSystem.FinishAside(aside, "BCAD26", "1.0", true);     // ok, yet nothing came in its place
         Assert.True(File.Exists(Path.Combine(dir, "a.dll")));
         Assert.False(Directory.Exists(aside));
