@@ -62,9 +62,9 @@ namespace JalraRa
 		// v postranním panelu pod výsledkem akce červená chyba v současné hodnotě
 		private void ShowCellError(string message)
 		{
-			// A null message only returns without clearing the panel, so a successful edit does
-			// not hide help already shown there.
-			if (message == null) { return; }
+			// A null message refills the panel for the variable shown, so a successful edit
+			// replaces an earlier error with its min/max.
+			if (message == null) { if (m_helpVar != null) FillHelpPanel(m_helpVar); return; }
 			rtfMinMax.Visible = true;
 			rtfMinMax.Clear();
 			rtfMinMax.SelectionFont = m_fontHelpBold;
@@ -552,8 +552,9 @@ namespace JalraRa
 					// The image is copied from a memory stream into a new Bitmap, so the file is
 					// not left locked and the bitmap does not depend on the stream.
 					using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(path)))
+					using (Image src = Image.FromStream(ms))
 					{
-						im = new Bitmap(Image.FromStream(ms));
+						im = new Bitmap(src);
 					}
 				}
 			}

@@ -163,6 +163,7 @@ namespace JalraRa
                 v.Value = val;
                 SetChanged(v, oldValue);
                 RunActions(v);
+                ShowCellError(null);
             }
             catch (StVariableException ex)
             {

@@ -185,6 +185,7 @@ namespace JalraRa
                     v.Value = newValue;
                     SetChanged(v, oldValue);
                     RunActions(v);
+                    ShowCellError(null);
                 }
                 catch (StVariableException err)
                 {
@@ -370,7 +371,10 @@ namespace JalraRa
             treeViewCategories.AfterSelect += TreeCategories_AfterSelect;
             if (treeViewCategories.Nodes.Count == 0) return;
             TreeNode last = s_lastNode != null ? Find(treeViewCategories.Nodes, s_lastNode) : null;
+            string remembered = s_lastNode;
             SetSelectedTreeNode(last ?? treeViewCategories.Nodes[0]);
+            // The about node is added later (AddAboutNode), so its name is kept for it.
+            if (last == null && remembered == AboutNodeName) s_lastNode = remembered;
         }
 
         private static TreeNode MakeNode(StVariableNodeTag tag)

@@ -41,11 +41,16 @@ internal class StColorPickerAci : UserControl
                 btnImaginar.Focus();
                 ColorButton_Deactivate(btnByBlock);
                 ColorButton_Deactivate(btnByLayer);
+                // A ByLayer/ByBlock selection gets its button's highlight back.
+                if (ActColorIndex == 0) ColorButton_Activate(btnByBlock);
+                else if (ActColorIndex == 256) ColorButton_Activate(btnByLayer);
                 boxIndex.MinValue = 0;
                 boxIndex.MaxValue = 256;
             }
             else
             {
+                // Remapped before the box's range shrinks, which would clamp 0/256 to 1/255.
+                if (ActColorIndex == 0 || ActColorIndex == 256) ActColorIndex = 7;
                 boxIndex.MinValue = 1;
                 boxIndex.MaxValue = 255;
             }
@@ -67,15 +72,15 @@ internal class StColorPickerAci : UserControl
         {
             value = Math.Max((short)0, value);
             value = Math.Min((short)256, value);
+            // Without the ByLayer/ByBlock buttons, 0 and 256 cannot be shown, so they fall back to
+            // index 7.
+            if (!includeByLayerByBlock && (value == 0 || value == 256)) value = 7;
 
             short before = ActColorIndex;
             if (before == value) return;
 
-            // Without the ByLayer/ByBlock buttons, 0 and 256 cannot be shown, so they fall back to
-            // index 7.
             if (!includeByLayerByBlock)
             {
-                if (value == 0 || value == 256) value = 7;
                 boxColorSelected = FindBox(value);
             }
             else

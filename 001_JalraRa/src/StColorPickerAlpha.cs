@@ -116,11 +116,12 @@ internal class StColorPickerAlpha : UserControl
 			boxPercent.ValueChanged += BoxPercent_ValueChanged;
 			Invalidate();
 			// Events are raised only for changes made on the gradient, the grip or the keys;
-			// values set by the application stay silent.
+			// values set by the application stay silent, so the source is reset once raised.
 			if (whoCallsChange == WhoCallsChange.byBannerAlpha)
 			{
 				OnAlphaChanged();
 				if (a != ActPercent) { OnPercentChanged(); }
+				whoCallsChange = WhoCallsChange.byApplication;
 			}
 		}
 	}
@@ -262,7 +263,7 @@ internal class StColorPickerAlpha : UserControl
 		ActiveControl = null;
 		// The click that ends a drag does not also jump the value.
 		if (isMouseLDown) { return; }
-		if (rectAlpha.Contains(e.Location))
+		if (!includeByLayerByBlock && rectAlpha.Contains(e.Location))
 		{   // Alpha Farbverlaufsbereich wurde angeklickt
 			mousePositionCode = 'A';
 			int x = e.Location.X - rectAlpha.X;
@@ -296,9 +297,10 @@ internal class StColorPickerAlpha : UserControl
 			if (mouseCodeBefore != mousePositionCode) { Invalidate(); }
 			return;
 		}
-		// A move that has not shifted horizontally from where the drag started does not change
-		// alpha.
-		if (e.X - mouseDownStart.X == 0) { return; }
+		// Until the pointer first leaves the column where the drag started, alpha does not
+		// change; after that every move maps the pointer.
+		if (e.X == mouseDownStart.X) { return; }
+		mouseDownStart.X = int.MinValue;
 		int xx = e.X - rectAlpha.X;
 		xx = Math.Max(0, xx);
 		xx = Math.Min(255, xx);
@@ -339,7 +341,8 @@ internal class StColorPickerAlpha : UserControl
 		whoCallsChange = WhoCallsChange.byApplication;
 		boxStep.Visible = allowStepBox;
 		lblStep.Visible = allowStepBox;
-		// PanelBox anmelden
+		// PanelBox anmelden; an ActAlpha set before loading has already attached the handler
+		boxPercent.ValueChanged -= BoxPercent_ValueChanged;
 		boxPercent.ValueChanged += BoxPercent_ValueChanged;
 		foreach (Control c in Controls)
 		{

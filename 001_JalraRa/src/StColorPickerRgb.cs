@@ -182,6 +182,8 @@ namespace JalraRa
         {
             base.OnMouseLeave(e);
             state &= ~FlagMouseOver;
+            // A fast exit sends no move off the grip, so its hover ends here.
+            if(!isMouseLDown && colorChangedType != ' ') { colorChangedType = ' '; Invalidate(); }
         }
 
         protected override void OnEnter(EventArgs e)
@@ -602,8 +604,9 @@ namespace JalraRa
             }
 
             g.SmoothingMode = SmoothingMode.None;
-            int cx = (int)leftTop.X + red;
-            int cy = (int)leftBottom.Y - green;
+            // From rectSlide, as the mouse handlers map it, so the grip sits where a drag reads it.
+            int cx = rectSlide.X + red;
+            int cy = rectSlide.Bottom - green;
             rectGripSlide = new Rectangle(cx - 4, cy - 4, 9, 9);
 
             // The grip and guide lines switch to black over bright or translucent areas so they

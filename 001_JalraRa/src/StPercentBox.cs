@@ -69,15 +69,15 @@ internal class StPercentBox : UserControl
         ValueChanged?.Invoke(this, EventArgs.Empty);
     }
     /// <summary>
-    /// Moves one list entry up, or one step up unless the value is already 100; the ActValue setter
-    /// then snaps and clamps the result.
+    /// Moves to the next larger list entry, or one step up unless the value is already 100; the
+    /// ActValue setter then snaps and clamps the result.
     /// </summary>
     private void AdditionValue()
     {
         if (stepOrList is List<int> list)
         {
-            int ind = list.IndexOf(actValue) + 1;
-            if (ind < list.Count) ActValue = list[ind];
+            int ind = list.FindIndex(x => x > actValue);
+            if (ind > -1) ActValue = list[ind];
         }
         else if (stepOrList is int step)
         {
@@ -90,7 +90,7 @@ internal class StPercentBox : UserControl
     {
         if (stepOrList is List<int> list)
         {
-            int ind = list.IndexOf(actValue) - 1;
+            int ind = list.FindLastIndex(x => x < actValue);
             if (ind > -1) ActValue = list[ind];
         }
         else if (stepOrList is int step)
@@ -106,8 +106,8 @@ internal class StPercentBox : UserControl
     {
         if (stepOrList is int step)
         {
-            // With step 1 the value is left unchanged here.
-            if (step == 1) return;
+            // With step 1 every value is a multiple, so it is taken as it is.
+            if (step == 1) { actValue = value; return; }
             int izq = (value / step) * step;
             if (value == izq) actValue = value;
             int der = izq + step;
@@ -179,7 +179,7 @@ internal class StPercentBox : UserControl
     protected override void OnMouseDown(MouseEventArgs e)
     {
         base.OnMouseDown(e);
-        if (e.Button != MouseButtons.Left) return;
+        if (e.Button != MouseButtons.Left || readOnly) return;
         if (rectArrowUp.Contains(e.Location))
         {
             // Clearing ActiveControl takes focus from any child control before the value changes.
@@ -205,8 +205,9 @@ internal class StPercentBox : UserControl
     protected override void OnMouseWheel(MouseEventArgs e)
     {
         base.OnMouseWheel(e);
-        // The wheel acts only while the pointer is over the box, not whenever it has focus.
-        if ((state & FlagMouseOver) != FlagMouseOver) return;
+        // The wheel acts only while the pointer is over the box, not whenever it has focus, and
+        // never on a read-only box.
+        if (readOnly || (state & FlagMouseOver) != FlagMouseOver) return;
         ActiveControl = null;
         if (e.Delta > 0) AdditionValue(); else SubtractionValue();
     }
@@ -320,6 +321,9 @@ internal class StPercentBox : UserControl
             // Routed through ActAlpha so actValue and the stored alpha are rebuilt from the
             // color's alpha and snapped to the step or list.
             ActAlpha = backOverColor.A;
+            // An alpha that snaps to the current percent changes no value, so the snapped alpha
+            // is put back here.
+            backOverColor = Color.FromArgb(actAlpha, backOverColor);
             Invalidate();
         }
     }
@@ -400,13 +404,14 @@ internal class StPercentBox : UserControl
         get => maxValue;
         set
         {
-            // Values under 51 are refused. A stored list is cut in place, dropping every item at
-            // or above the new maximum.
+            // Values under 51 are refused. A stored list drops every item at or above the new
+            // maximum; a maximum that would leave fewer than two items is refused and the list kept.
             if (value < 51) throw new Exception("The maximum must be more than 50 %.");
             if (stepOrList is List<int> list) //list of values
             {
-                while (list.Last() >= value) list.RemoveAt(list.Count - 1);
+                list = list.Where(x => x < value).ToList();
                 if (list.Count < 2) throw new Exception("Setting the maximum cleared the list of allowed values.");
+                stepOrList = list;
             }
             maxValue = value;
             // Reassigned so the current value is clamped against the new maximum.

@@ -17,8 +17,10 @@ namespace JalraRa
                 "JalraRaWorkspace.json");
 
         /// <summary>
-        /// Any read or parse failure leaves the store empty instead of throwing. A file holding the
-        /// JSON literal null makes d null, and the foreach then throws into the same catch.
+        /// A parse failure leaves the store empty instead of throwing; a file that cannot be read
+        /// (e.g. locked) throws, so its entries are not overwritten. A value that is not a string
+        /// is kept as its JSON text. A file holding the JSON literal null makes d null, and the
+        /// foreach then throws into the same catch.
         /// </summary>
         public StStoreFile(string path)
         {
@@ -30,17 +32,17 @@ namespace JalraRa
                 if (File.Exists(path))
                 {
                     var d = JsonSerializer.Deserialize<
-                        System.Collections.Generic.Dictionary<string, string>>(
+                        System.Collections.Generic.Dictionary<string, object>>(
                         File.ReadAllText(path));
                     foreach (var kv in d)
                     {
                         // The map ignores case, so file names that differ only in case collapse
                         // into one entry, and the later one wins.
-                        m_map[kv.Key] = kv.Value;
+                        m_map[kv.Key] = kv.Value?.ToString();
                     }
                 }
             }
-            catch
+            catch (Exception e) when (!(e is IOException))
             {
                 // Drop any entries copied before the failure. The next Write or Delete then
                 // replaces the unreadable file with the current map.

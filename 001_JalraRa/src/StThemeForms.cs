@@ -49,8 +49,8 @@ namespace JalraRa
                 Apply(c);
             }
             // Any label overlapping another visible, non-filling control
-            // goes behind it.
-            foreach (Control c in root.Controls)
+            // goes behind it. SendToBack reorders the children, so a copy is walked.
+            foreach (Control c in root.Controls.Cast<Control>().ToArray())
             {
                 var l = c as Label;
                 if (l == null)

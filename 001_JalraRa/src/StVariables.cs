@@ -486,10 +486,11 @@ namespace JalraRa
 			case JsonValueKind.String: return v.Parse(e.GetString()!)!;
 			case JsonValueKind.True: return v.ToType(true)!;
 			case JsonValueKind.False: return v.ToType(false)!;
-			// Whole numbers go through Int64 for integer types, so 3.0 for an int stays exact;
-			// real always takes a double. 3.5 for an int var is passed on as a double.
+			// Whole numbers written as integers go through Int64 for integer types, so large longs
+			// stay exact; 3.0 or 3e2 and real values take a double. 3.5 for an int var is passed on
+			// as a double.
 			case JsonValueKind.Number: return v.ToType(e.GetDouble() % 1 == 0 && v.Type != "real"
-				? e.GetInt64() : e.GetDouble())!;
+				&& e.TryGetInt64(out long l) ? (object)l : e.GetDouble())!;
 			// Arrays hold point coordinates, e.g. [1,2] for p2d or [1,2,3] for p3d.
 			case JsonValueKind.Array: return v.ToType(e.EnumerateArray()
 				.Select(x => x.GetDouble()).ToArray())!;

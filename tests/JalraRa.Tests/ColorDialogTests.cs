@@ -84,6 +84,60 @@ public class ColorDialogTests
         Assert.Null(dlg.Color);
     }
 
+    // The alpha picker as the dialog builds it: ActAlpha set before it loads, then an edit in its percent box.
+    [Fact]
+    public void AlphaPicker_PercentBoxEditRaisesEachEventOnce()
+    {
+        using var form = new Form();
+        var picker = new StColorPickerAlpha { ActColor = DColor.FromArgb(255, 10, 20, 30) };
+        picker.ActAlpha = 200;
+        form.Controls.Add(picker);
+        form.Show();
+        int alpha = 0, percent = 0;
+        picker.AlphaChanged += (s, e) => alpha++;
+        picker.PercentChanged += (s, e) => percent++;
+        StPercentBox box = picker.Controls.OfType<StPercentBox>().Single();
+        NumberBoxTests.Call(box, "OnEnter", EventArgs.Empty);
+        box.ActValue = 50;
+        Assert.Equal((1, 1, (byte)127), (alpha, percent, picker.ActAlpha));
+    }
+
+    static StPercentBox Percent(object stepOrList, int value)
+    {
+        var b = new StPercentBox { StepOrList = stepOrList, ActValue = value };
+        NumberBoxTests.Call(b, "OnMouseEnter", EventArgs.Empty);
+        return b;
+    }
+
+    static void Wheel(StPercentBox b, int delta) => NumberBoxTests.Call(b, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, delta));
+
+    [Fact]
+    public void PercentBox_StepOneTakesEveryValue()
+    {
+        using var b = Percent(1, 37);
+        Assert.Equal(37, b.ActValue);
+    }
+
+    [Fact]
+    public void PercentBox_ListMovesFrom100ToItsLargestEntry()
+    {
+        using var b = Percent(new List<int> { 10, 20, 30 }, 100);
+        Wheel(b, 120);
+        Assert.Equal(100, b.ActValue);
+        Wheel(b, -120);
+        Assert.Equal(30, b.ActValue);
+    }
+
+    [Fact]
+    public void PercentBox_ReadOnlyIgnoresArrowsAndWheel()
+    {
+        using var b = Percent(5, 40);
+        b.ReadOnly = true;
+        Wheel(b, 120);
+        NumberBoxTests.Call(b, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, b.Width - 8, 5, 0));
+        Assert.Equal(40, b.ActValue);
+    }
+
     [Theory]
     [InlineData(null, typeof(ArgumentNullException))]
     [InlineData("red", typeof(ArgumentException))]

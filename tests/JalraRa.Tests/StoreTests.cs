@@ -71,7 +71,6 @@ public class StoreTests : TestBase
     [Theory]
     [InlineData("{ not json")]
     [InlineData("null")]
-    [InlineData("{\"a\":\"1\",\"b\":2}")]
     public void FileStore_UnreadableFile_IsEmpty_AndReplacedOnWrite(string content)
     {
         Directory.CreateDirectory(m_dir);
@@ -80,6 +79,17 @@ public class StoreTests : TestBase
         Assert.False(store.TryRead("a", out _));
         store.Write("c", "3");
         Assert.Equal("{\n  \"c\": \"3\"\n}", System.IO.File.ReadAllText(FilePath()).Replace("\r\n", "\n"));
+    }
+
+    [Fact]
+    public void FileStore_KeepsNonStringValue_LockedFileThrows()
+    {
+        Directory.CreateDirectory(m_dir);
+        System.IO.File.WriteAllText(FilePath(), "{\"a\":\"1\",\"b\":2}");
+        File().Write("c", "3");
+        Assert.Equal("{\n  \"a\": \"1\",\n  \"b\": \"2\",\n  \"c\": \"3\"\n}", System.IO.File.ReadAllText(FilePath()).Replace("\r\n", "\n"));
+        using (new FileStream(FilePath(), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.Throws<IOException>(() => File());
     }
 
     [Fact]

@@ -100,6 +100,12 @@ public class VariablesTests : TestBase
     }
 
     [Theory]
+    [InlineData("int", "3.0", 3)]
+    [InlineData("oId", "9007199254740993", 9007199254740993L)]
+    public void Load_WholeNumberDefault_KeepsItsValue(string type, string json, object expected)
+        => Assert.Equal(expected, Def("{'name':'v','type':'" + type + "','default':" + json + "}").Default);
+
+    [Theory]
     [InlineData("{'categories':[", "The file is not valid JSON: ")]
     [InlineData("{'cats':[]}", "The \"categories\" list is missing.")]
     [InlineData("{'categories':[{'rows':[]}]}", "A category has no name.")]
