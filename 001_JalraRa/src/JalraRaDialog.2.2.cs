@@ -29,7 +29,10 @@ namespace JalraRa
         }
 
         private static bool DynBool(string name, bool def)
-            => (DynVar(name)?.Value ?? DynVar(name)?.Default) is bool b ? b : def;
+        {
+            StVariable v = DynVar(name);
+            return (v?.Value ?? v?.Default) is bool b ? b : def;
+        }
 
         // Podgląd zmiennej dyn*: scena wg prefiksu nazwy, zaznaczony element w kropkowanej ramce.
         private void PaintDynamic(Graphics g, Rectangle rect, StVariable v)
