@@ -499,7 +499,7 @@ namespace JalraRa
 					case "boxsize": PaintBoxSize(g, rect, v); break;
 					case "angle": PaintAngle(g, rect, v); break;
 					case "number": PaintNumber(g, rect); break;
-					case TagFont: PaintFont(g, rect, v); break;
+					case "font": PaintFont(g, rect, v); break;
 					case "conic": PaintConic(g, rect, v); break;
 				}
 			}
@@ -585,9 +585,9 @@ namespace JalraRa
 			int rowH = (rect.Height - 6) / NumberSamples.Length;
 			for (int i = 0; i < NumberSamples.Length; i++)
 			{
-				(double value, int defined) = NumberSamples[i];
+				(double value, int decimals) = NumberSamples[i];
 				Rectangle cell = new Rectangle(rect.X + 1, rect.Y + 3 + i * rowH, rect.Width - 2, rowH);
-				TextRenderer.DrawText(g, f.Format(value, defined), s_fontPreview, cell, StTheme.Value,
+				TextRenderer.DrawText(g, f.Format(value, decimals), s_fontPreview, cell, StTheme.Value,
 					TextFormatFlags.NoPrefix | TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
 			}
 		}

@@ -16,7 +16,7 @@ namespace JalraRa
     {
         private void PaintConic(Graphics g, Rectangle rect, StVariable v)
         {
-            PointF ei(float mx, float my) => Ei(rect, mx, my);
+            PointF P(float mx, float my) => ModelToPreview(rect, mx, my);
             // The frame is 200 model units wide.
             float k = rect.Width / 200f;                                          // px per model unit
             // When the entry has no value, its default is used, and false when neither is a bool.
@@ -32,25 +32,25 @@ namespace JalraRa
             switch (v.Name)
             {
                 case "konExAxes": // major/minor axes
-                    Ellipse(g, pen, ei);
+                    Ellipse(g, pen, P);
                     if (flag)
                     {
-                        DashLine(g, DynColor("konColMajor", Color.Red), DashStyle.DashDot, ei(15, 100), ei(185, 100));
-                        DashLine(g, DynColor("konColMinor", Color.Green), DashStyle.DashDot, ei(100, 45), ei(100, 155));
+                        DashLine(g, DynColor("konColMajor", Color.Red), DashStyle.DashDot, P(15, 100), P(185, 100));
+                        DashLine(g, DynColor("konColMinor", Color.Green), DashStyle.DashDot, P(100, 45), P(100, 155));
                     }
                     break;
 
                 case "konExCenter": // C
-                    Ellipse(g, pen, ei);
-                    if (flag) Dot(g, DynColor("konColValue", Color.Violet), ei(100, 100));
+                    Ellipse(g, pen, P);
+                    if (flag) Dot(g, DynColor("konColValue", Color.Violet), P(100, 100));
                     break;
 
                 case "konExFoci": // F1 F2
-                    Ellipse(g, pen, ei);
+                    Ellipse(g, pen, P);
                     if (flag)
                     {
-                        Dot(g, DynColor("konColValue", Color.Violet), ei(44, 100));
-                        Dot(g, DynColor("konColValue", Color.Violet), ei(156, 100));
+                        Dot(g, DynColor("konColValue", Color.Violet), P(44, 100));
+                        Dot(g, DynColor("konColValue", Color.Violet), P(156, 100));
                     }
                     break;
 
@@ -58,65 +58,65 @@ namespace JalraRa
                     if (flag)
                     {
                         var c = DynColor("konColMajor", Color.Red);
-                        DashLine(g, c, DashStyle.Dash, ei(0, 180), ei(200, 20));
-                        DashLine(g, c, DashStyle.Dash, ei(0, 20), ei(200, 180));
+                        DashLine(g, c, DashStyle.Dash, P(0, 180), P(200, 20));
+                        DashLine(g, c, DashStyle.Dash, P(0, 20), P(200, 180));
                     }
-                    Hyperbola(g, pen, ei);
+                    Hyperbola(g, pen, P);
                     break;
 
                 case "konExValues": // axis values
-                    Ellipse(g, pen, ei);
-                    if (flag) SceneValues(g, ei);
+                    Ellipse(g, pen, P);
+                    if (flag) SceneValues(g, P);
                     break;
 
                 case "konPolyPartTexts": // part letters
-                    PolyCurve(g, pen, ei);
+                    PolyCurve(g, pen, P);
                     // The letters follow the current konLocalLetters setting while a different
                     // entry is being edited.
-                    if (flag) PartLetters(g, ei, DynBool("konLocalLetters", false));
+                    if (flag) PartLetters(g, P, DynBool("konLocalLetters", false));
                     break;
 
                 case "konLocalLetters": // local part letters
-                    PolyCurve(g, pen, ei);
-                    PartLetters(g, ei, flag);
+                    PolyCurve(g, pen, P);
+                    PartLetters(g, P, flag);
                     break;
 
                 case "konPolyTanSel": // selected tangent
-                    SceneTangents(g, pen, ei, flag, k);
+                    SceneTangents(g, pen, P, flag, k);
                     break;
 
                 case "konMinRatioBA": // allowed b/a range snap
                     {
                         double r = DynNumber(v.Name, 0.01);
-                        var c = ei(100, 100);
+                        var c = P(100, 100);
                         // The minor semi-axis is held at 0.5 px or more, so a very small ratio
                         // still shows a flat ellipse.
                         float ax = 80f * k, ay = Math.Max(0.5f, (float)(ax * r));
                         g.DrawEllipse(pen, c.X - ax, c.Y - ay, 2 * ax, 2 * ay);
-                        CenterText(g, "b/a = " + ShortNumber(r), ei(100, 60), Color.White);
+                        CenterText(g, "b/a = " + ShortNumber(r), P(100, 60), Color.White);
                     }
                     break;
 
                 case "konParallelTol": // parallel angle tolerance
                     {
-                        g.DrawLine(pen, ei(185, 100), ei(15, 55));
-                        g.DrawLine(pen, ei(185, 100), ei(15, 145));
-                        var c = ei(185, 100);
+                        g.DrawLine(pen, P(185, 100), P(15, 55));
+                        g.DrawLine(pen, P(185, 100), P(15, 145));
+                        var c = P(185, 100);
                         float rr = 52f * k;
                         using (var tol = new Pen(DynColor("konColValue", Color.Violet), 1.5f))
                             g.DrawArc(tol, c.X - rr, c.Y - rr, 2 * rr, 2 * rr, 165.2f, 29.6f);
-                        CenterText(g, "α", ei(120, 100), Color.White);
-                        CenterText(g, ShortNumber(DynNumber(v.Name, 0.001)) + "°", ei(100, 172), Color.White);
+                        CenterText(g, "α", P(120, 100), Color.White);
+                        CenterText(g, ShortNumber(DynNumber(v.Name, 0.001)) + "°", P(100, 172), Color.White);
                     }
                     break;
 
                 case "konAttachOutside": // outside attached conic reference
-                    SceneAttach(g, pen, ei, flag);
+                    SceneAttach(g, pen, P, flag);
                     break;
 
                 case "konAttachCol": // overlap / centroid color choice
                     // The color entry shows the attach scene without the outside reference.
-                    SceneAttach(g, pen, ei, false);
+                    SceneAttach(g, pen, P, false);
                     break;
 
                 // point info tab: the κ d' d'' arrows alone on the curve.
@@ -132,17 +132,17 @@ namespace JalraRa
                 case "konInfoVecMm":
                 case "konInfoVecPx":
                 case "konInfoColTangent":
-                    ScenePointInfo(g, ei, v.Name);
+                    ScenePointInfo(g, P, v.Name);
                     break;
 
                 // plot tab: point entity dimensions
                 case "konExValDec":
                 case "konExTextMm":
                 case "konExDotMm":
-                    SceneExEntity(g, pen, ei, false);
+                    SceneExEntity(g, pen, P, false);
                     break;
                 case "konExTextPx":
-                    SceneExEntity(g, pen, ei, true);
+                    SceneExEntity(g, pen, P, true);
                     break;
 
                 // measure tab: region split into two lobes, their fill and the area centroid mark.
@@ -151,7 +151,7 @@ namespace JalraRa
                 case "konMsColMinus":
                 case "konMsColPlus":
                 case "konMsFillPct":
-                    SceneMeasure(g, pen, ei, v.Name);
+                    SceneMeasure(g, pen, P, v.Name);
                     break;
 
                 // fit tab, orthogonality constraint
@@ -159,12 +159,12 @@ namespace JalraRa
                 case "konOrtho":
                     // konOrthoRatio always shows the extras, and konOrtho shows them only when its
                     // own value is set.
-                    SceneOrtho(g, pen, ei, k, v.Name == "konOrthoRatio" || flag);
+                    SceneOrtho(g, pen, P, k, v.Name == "konOrthoRatio" || flag);
                     break;
 
                 // fit tab, given-radius constraint
                 case "konGivenR":
-                    SceneGivenR(g, pen, ei, k);
+                    SceneGivenR(g, pen, P, k);
                     break;
 
                 // key points of the curve
@@ -176,7 +176,7 @@ namespace JalraRa
                 case "konKeyColGiven":
                 case "konKeyColExtremeMin":
                 case "konKeyColCurvature":
-                    SceneKeyPoints(g, ei, v.Name);
+                    SceneKeyPoints(g, P, v.Name);
                     break;
             }
         }
@@ -208,12 +208,12 @@ namespace JalraRa
             Color colTangent = DynColor("konInfoColTangent", Color.FromArgb(140, 235, 175, 70));
             Color colNormal = DynColor("konInfoColNormal", Color.FromArgb(140, 120, 205, 120));
             Color colAxis = DynColor("konInfoColAxis", Color.FromArgb(140, 205, 120, 205));
-            PointF cen = Q(150, 62), crim = Q(150, 117); // curve point, circle center
+            PointF point = Q(150, 62), center = Q(150, 117); // curve point, circle center
             // The circle center lies 55 scene units below the curve point. With this radius the
             // circle passes through the point and touches the curve there.
-            float rscale = 55f * k; // circle radius 55
+            float radius = 55f * k; // circle radius 55
             using (var pen = new Pen(colCircle, HW("konInfoColCircle", 1.5f)))
-                g.DrawEllipse(pen, crim.X - rscale, crim.Y - rscale, 2 * rscale, 2 * rscale);
+                g.DrawEllipse(pen, center.X - radius, center.Y - radius, 2 * radius, 2 * radius);
 
             bool mark = name == "konInfoColMark" || name == "konInfoMarkMm" || name == "konInfoMarkPx"; // mark line instead of normal
             float aw = HW("konInfoColAxis", 1.3f);
@@ -222,11 +222,11 @@ namespace JalraRa
                 // GDI+ dash lengths are multiples of the pen width. Dividing by aw keeps the
                 // pattern at 9, 3, 1.5 and 3 px however heavy the pen is.
                 using (var axis = new Pen(colAxis, aw) { DashPattern = new Single[] { 9f / aw, 3f / aw, 1.5f / aw, 3f / aw } })
-                    g.DrawLine(axis, cen, crim);
+                    g.DrawLine(axis, point, center);
                 using (var axis = new Pen(colAxis, aw))
                 { // plus
-                    g.DrawLine(axis, crim.X - 6, crim.Y, crim.X + 6, crim.Y);
-                    g.DrawLine(axis, crim.X, crim.Y - 6, crim.X, crim.Y + 6);
+                    g.DrawLine(axis, center.X - 6, center.Y, center.X + 6, center.Y);
+                    g.DrawLine(axis, center.X, center.Y - 6, center.X, center.Y + 6);
                 }
             }
 
@@ -238,21 +238,21 @@ namespace JalraRa
             float head = vecMm ? (float)DynNumber("konInfoHeadMm", 2.4) * 3.8f : (float)DynNumber("konInfoHeadPx", 15);
             // The arrows go right and up from the point. They are capped at the smaller of the
             // distances to the frame's top and right edges, less 3 px.
-            vlen = Math.Min(vlen, Math.Min(cen.Y - P(0, 0).Y, P(200, 0).X - cen.X) - 3f); // keep the arrows inside the frame
+            vlen = Math.Min(vlen, Math.Min(point.Y - P(0, 0).Y, P(200, 0).X - point.X) - 3f); // keep the arrows inside the frame
 
-            Arrow(g, colTangent, HW("konInfoColTangent", 1.4f), cen, new PointF(cen.X + vlen, cen.Y), head); // d'
+            Arrow(g, colTangent, HW("konInfoColTangent", 1.4f), point, new PointF(point.X + vlen, point.Y), head); // d'
             if (!mark) // d''
-                Arrow(g, colNormal, HW("konInfoColNormal", 1.4f), cen, new PointF(cen.X, cen.Y - vlen), head);
+                Arrow(g, colNormal, HW("konInfoColNormal", 1.4f), point, new PointF(point.X, point.Y - vlen), head);
             else // mark line centered on the point
             {
                 // Only the konInfoMarkMm preview uses mm, at 3.8 px per mm, so the default 4 mm
                 // gives 15.2 px. The line is centered on the point.
                 float hmark = name == "konInfoMarkMm" ? (float)DynNumber("konInfoMarkMm", 4) * 3.8f : (float)DynNumber("konInfoMarkPx", 24);
                 using (var mk = new Pen(DynColor("konInfoColMark", Color.FromArgb(140, 160, 160, 160)), HW("konInfoColMark", 1.4f)))
-                    g.DrawLine(mk, cen.X, cen.Y - hmark / 2f, cen.X, cen.Y + hmark / 2f);
+                    g.DrawLine(mk, point.X, point.Y - hmark / 2f, point.X, point.Y + hmark / 2f);
             }
             using (var dot = new Pen(colCurve, 1.2f)) // the point
-                g.DrawEllipse(dot, cen.X - 2.5f, cen.Y - 2.5f, 5, 5);
+                g.DrawEllipse(dot, point.X - 2.5f, point.Y - 2.5f, 5, 5);
 
             if (name == "konInfoKDec") // curvature text, shrunk to fit the text cell
             {
@@ -319,7 +319,7 @@ namespace JalraRa
         // ========================================================== KEY POINTS
 
         // Cubic Bezier segment s of s_kpCtrl at t: point, first and second derivative.
-        static void KpEval(int s, double t, out double px, out double py, out double dx, out double dy, out double ex, out double ey)
+        static void KpEval(int s, double t, out double px, out double py, out double dx, out double dy, out double ddx, out double ddy)
         {
             PointF p0 = s_kpCtrl[s, 0], p1 = s_kpCtrl[s, 1], p2 = s_kpCtrl[s, 2], p3 = s_kpCtrl[s, 3];
             double q = 1 - t;
@@ -329,8 +329,8 @@ namespace JalraRa
             // first derivative is 3(p1 − p0).
             dx = 3 * (q * q * (p1.X - p0.X) + 2 * q * t * (p2.X - p1.X) + t * t * (p3.X - p2.X));
             dy = 3 * (q * q * (p1.Y - p0.Y) + 2 * q * t * (p2.Y - p1.Y) + t * t * (p3.Y - p2.Y));
-            ex = 6 * (q * (p2.X - 2 * p1.X + p0.X) + t * (p3.X - 2 * p2.X + p1.X));
-            ey = 6 * (q * (p2.Y - 2 * p1.Y + p0.Y) + t * (p3.Y - 2 * p2.Y + p1.Y));
+            ddx = 6 * (q * (p2.X - 2 * p1.X + p0.X) + t * (p3.X - 2 * p2.X + p1.X));
+            ddy = 6 * (q * (p2.Y - 2 * p1.Y + p0.Y) + t * (p3.Y - 2 * p2.Y + p1.Y));
         }
 
         // Signed curvature of segment s at t (0 where the derivative vanishes).
@@ -426,11 +426,11 @@ namespace JalraRa
                     Dot(KpPt(s, t), "konKeyColGiven", colGiven);
 
                 // curvature points
-                foreach (var t in KpRoots(u => KpdK(s, u)))
+                foreach (var t in KpRoots(u => KpdKdsDt(s, u)))
                     Dot(KpPt(s, t), "konKeyColCurvature", colCurvature);
 
                 // curvature extremes, max or min by the neighbouring value
-                foreach (double t in KpRoots(u => KpdK2(s, u)))
+                foreach (double t in KpRoots(u => KpdKds(s, u)))
                     if (t > 0.01 && t < 0.99 && Math.Abs(KpK(s, t)) > 1e-9)
                         Dot(KpPt(s, t), Math.Abs(KpK(s, t)) > Math.Abs(KpK(s, t - 0.005)) ? "konKeyColExtreme" : "konKeyColExtremeMin",
                             Math.Abs(KpK(s, t)) > Math.Abs(KpK(s, t - 0.005)) ? colExtreme : colExtremeMin);
@@ -439,7 +439,7 @@ namespace JalraRa
                 double ang = 20 * Math.PI / 180;
                 double vx = Math.Cos(ang), vy = -Math.Sin(ang);
                 using (var pen = new Pen(DynColor("konKeyColTangent", colTangent), 1f) { DashPattern = new Single[] { 3, 2 } })
-                    foreach (double t in KpRoots(u => KpdK3(s, u)))
+                    foreach (double t in KpRoots(u => KpTangent20(s, u)))
                     {
                         KpEval(s, t, out double x, out double y, out _, out _, out _, out _);
                         g.DrawLine(pen, Mdl(x - vx * 16, y - vy * 16), Mdl(x + vx * 16, y + vy * 16));
@@ -453,11 +453,11 @@ namespace JalraRa
                     Dot(Mdl(s_kpCtrl[s, 3].X, s_kpCtrl[s, 3].Y), "konKeyColInflex", colInflex);
         }
 
+        // ====================================================== SECTORS & MEASURE
+
         // Dimension along an axis: dash-dot axis line from 'from' to 'to', the value line from c over
         // len with an arrow head when there is room, both broken around the text, which is centered
         // at len / 2 and rotated along the axis.
-        // ====================================================== SECTORS & MEASURE
-
         static void DimOnAxis(Graphics g, Font f, float h, Color axis, Color value,
             PointF c, PointF u, float len, PointF from, PointF to, string text)
         {

@@ -111,8 +111,8 @@ namespace JalraRa
             float r = c.Y - mid.Y;
             g.DrawArc(curve, mid.X - r, mid.Y - r, 2 * r, 2 * r, 90, 90);
             var grips = CurrentGrips();
-            int gs = grips.Item1;
-            Color gc = grips.Item2;
+            int gs = grips.Size;
+            Color gc = grips.Color;
             int fill = (int)DynNumber("dynGripFill", 25);
             float pen = (float)DynNumber("dynGripPen", 1.6);
             GripSquare(g, v.X, v.Y, gs, gc, fill, pen);
@@ -229,12 +229,11 @@ namespace JalraRa
             for (int i = 0; i < 4; i++)
                 g.DrawBezier(curve, at[i], Lerp(at[i], tan[i], 2f / 3f), Lerp(at[i + 1], tan[i], 2f / 3f), at[i + 1]);
             var grips = CurrentGrips();
-            int gs = grips.Item1;
-            Color gc = grips.Item2, hot = grips.Item4;
+            int gs = grips.Size;
+            Color gc = grips.Color, hot = grips.Hot;
             int fill = (int)DynNumber("dynGripFill", 25);
             float pen = (float)DynNumber("dynGripPen", 1.6);
-            bool vfg = DynBool("dynVectorFromGrip", false);
-            Color vc = vfg ? gc : DynColor("dynVectorColor", Color.FromArgb(46, 127, 90));
+            Color vc = DynBool("dynVectorFromGrip", false) ? gc : DynColor("dynVectorColor", Color.FromArgb(46, 127, 90));
             for (int i = 0; i < at.Length; i++)
             {
                 // With onlySelected only indices 1..3 keep their vectors, the selected middle grip

@@ -24,7 +24,7 @@ namespace JalraRa
             StVariable v = DynVar(name);
             // Value wins over Default; when both are null or the variable is missing, the given
             // default is used.
-            object o = (object)v?.Value ?? v?.Default;
+            object o = v?.Value ?? v?.Default;
             return o == null ? def : Convert.ToDouble(o);
         }
 
@@ -68,7 +68,7 @@ namespace JalraRa
         }
 
         // Gripy z CAD (dynGripFromCad) albo z własnych zmiennych dynGrip*.
-        private (int Size, Color Brush, Color Hover, Color Hot) CurrentGrips()
+        private (int Size, Color Color, Color Hover, Color Hot) CurrentGrips()
         {
             // CAD grips are the default when the switch variable is absent.
             if (DynBool("dynGripFromCad", true))
@@ -103,11 +103,11 @@ namespace JalraRa
             float xl = 12 * s, xr = 73 * s, yline = 70 * s, yc = 46 * s;
             float xm = (xl + xr) / 2;
             var grips = CurrentGrips();
-            int gs = grips.Item1;
+            int gs = grips.Size;
             int fill = (int)DynNumber("dynGripFill", 25);
             float gpen = (float)DynNumber("dynGripPen", 1.6);
-            GripSquare(g, xl, yline, gs, grips.Item2, fill, gpen);
-            GripSquare(g, xr, yline, gs, grips.Item2, fill, gpen);
+            GripSquare(g, xl, yline, gs, grips.Color, fill, gpen);
+            GripSquare(g, xr, yline, gs, grips.Color, fill, gpen);
             using (Pen p = new Pen(line, 1))
             {
                 // Extension lines start just above the grip square and run ext past the dimension

@@ -12,7 +12,7 @@ namespace JalraRa
         private RectangleF SceneGrips(Graphics g, float s, string sel)
         {
             var grips = CurrentGrips();
-            int gs = grips.Item1;
+            int gs = grips.Size;
             int fill = (int)DynNumber("dynGripFill", 25);
             float gpen = (float)DynNumber("dynGripPen", 1.6);
             PointF c = new PointF(42.5f * s, 47 * s);
@@ -27,13 +27,13 @@ namespace JalraRa
                 g.DrawLine(p, f1, f2);
             // Vektor (směr tečny) od spodního gripu; barva gripu při dynVectorFromGrip.
             float k = s * 85 / 200f;
-            Color vc = DynBool("dynVectorFromGrip", false) ? grips.Item2 : DynColor("dynVectorColor", Color.FromArgb(46, 127, 90));
+            Color vc = DynBool("dynVectorFromGrip", false) ? grips.Color : DynColor("dynVectorColor", Color.FromArgb(46, 127, 90));
             VectorGrip(g, at[3], new PointF(1, 0), gs, vc, fill, gpen, k);
             float vlen = Math.Max(34 * k, 2 * gs + 2 * Math.Max(3, gs + 1) + 6) + Math.Max(3, gs + 1);
-            Color[] col = { grips.Item2, grips.Item4, grips.Item3, grips.Item2 };
+            Color[] col = { grips.Color, grips.Hot, grips.Hover, grips.Color };
             for (int i = 0; i < at.Length; i++) GripSquare(g, at[i].X, at[i].Y, gs, col[i], fill, gpen);
-            GripSquare(g, f1.X, f1.Y, gs, grips.Item2, fill, gpen);
-            GripSquare(g, f2.X, f2.Y, gs, grips.Item2, fill, gpen);
+            GripSquare(g, f1.X, f1.Y, gs, grips.Color, fill, gpen);
+            GripSquare(g, f2.X, f2.Y, gs, grips.Color, fill, gpen);
             // Čísla gripů s obrysem (jako písmena částí křivky): nad gripy na hlavní ose, vlevo od
             // gripů na vedlejší.
             RectangleF num = RectangleF.Empty;
@@ -61,7 +61,7 @@ namespace JalraRa
         private RectangleF SceneDrag(Graphics g, float s, string sel)
         {
             var grips = CurrentGrips();
-            int gs = grips.Item1;
+            int gs = grips.Size;
             int fill = (int)DynNumber("dynGripFill", 25);
             float gpen = (float)DynNumber("dynGripPen", 1.6);
             float rx = 22 * s, ry = 14 * s;
@@ -73,8 +73,8 @@ namespace JalraRa
                 g.DrawEllipse(p, to.X - rx, to.Y - ry, 2 * rx, 2 * ry);
             using (Pen p = new Pen(DynColor("dynRubber", Color.FromArgb(255, 214, 90)), 1.2f) { DashStyle = DashStyle.Dash })
                 g.DrawLine(p, from, to);
-            GripSquare(g, from.X, from.Y, gs, grips.Item2, fill, gpen);
-            GripSquare(g, to.X, to.Y, gs, grips.Item4, fill, gpen);
+            GripSquare(g, from.X, from.Y, gs, grips.Color, fill, gpen);
+            GripSquare(g, to.X, to.Y, gs, grips.Hot, fill, gpen);
             DrawCursor(g, to.X + gs + 2, to.Y + gs + 2);
             if (sel == "dynRubber")
                 return new RectangleF(from.X, to.Y, to.X - from.X, from.Y - to.Y);
@@ -123,7 +123,7 @@ namespace JalraRa
                 g.DrawArc(p, 10 * s, 40 * s, 65 * s, 60 * s, 180, 180);
             PointF grip = new PointF(42.5f * s, 40 * s);
             var grips = CurrentGrips();
-            GripSquare(g, grip.X, grip.Y, grips.Item1, grips.Item4, (int)DynNumber("dynGripFill", 25), (float)DynNumber("dynGripPen", 1.6));
+            GripSquare(g, grip.X, grip.Y, grips.Size, grips.Hot, (int)DynNumber("dynGripFill", 25), (float)DynNumber("dynGripPen", 1.6));
             string val = StNumberFormat.FromVariables().Format(32.5, 2);
             ValueBox(g, val, new PointF(grip.X, 25 * s), Color.Gray);
             SizeF vs;
@@ -172,7 +172,7 @@ namespace JalraRa
 
         // Modelový rámec náhledu kuželoseček: 200 jednotek na šířku, y dolů (jako obrazovka),
         // svisle na střed rect.
-        private static PointF Ei(Rectangle rect, float mx, float my)
+        private static PointF ModelToPreview(Rectangle rect, float mx, float my)
         {
             float k = rect.Width / 200f;
             return new PointF(rect.X + mx * k, rect.Y + rect.Height / 2f + (my - 100) * k);
@@ -193,14 +193,14 @@ namespace JalraRa
         };
 
         // Body křivosti: kořeny d(dκ/ds)/dt — kde se křivost po délce mění nejrychleji.
-        private static double KpdK(int s, double t)
+        private static double KpdKdsDt(int s, double t)
         {
             const double h = 1e-3;
-            return (KpdK2(s, t + h) - KpdK2(s, t - h)) / (2 * h);
+            return (KpdKds(s, t + h) - KpdKds(s, t - h)) / (2 * h);
         }
 
         // Extrémy křivosti: dκ/ds (derivace křivosti podle délky oblouku).
-        private static double KpdK2(int s, double t)
+        private static double KpdKds(int s, double t)
         {
             const double h = 1e-4;
             KpEval(s, t, out _, out _, out double dx, out double dy, out _, out _);
@@ -209,7 +209,7 @@ namespace JalraRa
         }
 
         // Tečna rovnoběžná se směrem 20°: d' × (cos 20°, −sin 20°).
-        private static double KpdK3(int s, double t)
+        private static double KpTangent20(int s, double t)
         {
             KpEval(s, t, out _, out _, out double dx, out double dy, out _, out _);
             double ang = 20 * Math.PI / 180;
