@@ -453,12 +453,12 @@ namespace JalraRa
             // Nothing is written while the HSL panel is hidden.
             if (!panelHSL.Visible)
                 return;
-            var hls = StColorHelpers.ColorRgbToHsl(winColor);
+            var hsl = StColorHelpers.ColorRgbToHsl(winColor);
             // Flagged so the boxes' ValueChanged does not turn the rounded HSL back into winColor.
             eventChangeAction |= EventChangeAction.writeBoxesHsl;
-            boxH.ActValue = hls[0];
-            boxS.ActValue = hls[1];
-            boxL.ActValue = hls[2];
+            boxH.ActValue = hsl[0];
+            boxS.ActValue = hsl[1];
+            boxL.ActValue = hsl[2];
             eventChangeAction &= ~EventChangeAction.writeBoxesHsl;
         }
         #region Events
@@ -657,8 +657,7 @@ namespace JalraRa
             {
                 // The current alpha is kept when the view changes to the palette, so transparency
                 // survives the switch.
-                byte alpha = winColor.A;
-                winColor = System.Drawing.Color.FromArgb(alpha, pickerAci.ActColor);
+                winColor = System.Drawing.Color.FromArgb(winColor.A, pickerAci.ActColor);
                 pickerAlpha.ActColor = winColor;
             }
             else
@@ -781,13 +780,13 @@ namespace JalraRa
                 g.DrawString(txtModel, Font, brush, modelPoint);
                 g.DrawString(txtPaper, Font, brush, paperPoint);
             }
-            // The shape size comes from the view height. With a height of 100, szImg is 42 and
-            // szPen is 21, so the ellipse is 21 by 42 and stays centred.
-            int szImg = rectViewContext.Height - 58;
-            int szPen = szImg / 2;
+            // The shape size comes from the view height. With a height of 100, szShapeHeight is 42
+            // and szShapeWidth is 21, so the ellipse is 21 by 42 and stays centred.
+            int szShapeHeight = rectViewContext.Height - 58;
+            int szShapeWidth = szShapeHeight / 2;
             Rectangle rectCircle = new Rectangle(
-                rectViewContext.X + (rectViewContext.Width - szPen) / 2,
-                rectViewContext.Y + (rectViewContext.Height - szImg) / 2, szPen, szImg);
+                rectViewContext.X + (rectViewContext.Width - szShapeWidth) / 2,
+                rectViewContext.Y + (rectViewContext.Height - szShapeHeight) / 2, szShapeWidth, szShapeHeight);
             Point rotCenter = new Point(rectViewContext.X + rectViewContext.Width / 2, rectViewContext.Y + rectViewContext.Height / 2);
             // The ellipse and square are rotated 35 degrees about the centre of the view. The
             // transform must be reset before the later drawing.

@@ -138,21 +138,20 @@ internal class StColorPickerAci : UserControl
     /// <summary>
     /// The control has focus — while focused it draws a frame around itself.
     /// </summary>
-    public bool IsOn => (state & STATE_MOUSE_DOWN) == STATE_MOUSE_DOWN;
+    public bool IsOn => (state & STATE_FOCUSED) == STATE_FOCUSED;
 
     /// <summary>
     /// The color index under a point inside the book, or -1 outside every cell group.
     /// </summary>
     internal short IndexAt(Point p)
     {
-        BoxColor? hit = RectTagForPoint(p);
-        return hit?.Index ?? -1;
+        return RectTagForPoint(p)?.Index ?? -1;
     }
 
     // ------------------------------------------------------------------
 
     private const int STATE_MOUSE_ENTER = 0x1;
-    private const int STATE_MOUSE_DOWN = 0x2;
+    private const int STATE_FOCUSED = 0x2;
 
     /// <summary>
     /// The cell and group lists are static and shared by every picker instance. FillRectColors
@@ -236,14 +235,14 @@ internal class StColorPickerAci : UserControl
     protected override void OnEnter(EventArgs e)
     {
         base.OnEnter(e);
-        state |= STATE_MOUSE_DOWN;
+        state |= STATE_FOCUSED;
         Invalidate();
     }
 
     protected override void OnLeave(EventArgs e)
     {
         base.OnLeave(e);
-        state &= ~STATE_MOUSE_DOWN;
+        state &= ~STATE_FOCUSED;
         Invalidate();
     }
 
@@ -501,16 +500,16 @@ internal class StColorPickerAci : UserControl
         {
             Color complementColor = StColorHelpers.NegateColorRgb(boxColorSelected.Color);
 
-            Rectangle red = boxColorSelected.Rectangle;
+            Rectangle outerRect = boxColorSelected.Rectangle;
             // The outer ring is grown by one pixel to cover the grid line on the right and bottom.
-            red = new Rectangle(red.X, red.Y, red.Width + 1, red.Height + 1);
+            outerRect = new Rectangle(outerRect.X, outerRect.Y, outerRect.Width + 1, outerRect.Height + 1);
             using (Pen pen = new(StTheme.Value, 2) { Alignment = System.Drawing.Drawing2D.PenAlignment.Outset })
-                g.DrawRectangle(pen, red);
+                g.DrawRectangle(pen, outerRect);
 
-            Rectangle green = boxColorSelected.Rectangle;
-            green = new Rectangle(green.X + 1, green.Y + 1, green.Width - 1, green.Height - 1);
+            Rectangle innerRect = boxColorSelected.Rectangle;
+            innerRect = new Rectangle(innerRect.X + 1, innerRect.Y + 1, innerRect.Width - 1, innerRect.Height - 1);
             using Pen compl = new(complementColor, 2) { Alignment = System.Drawing.Drawing2D.PenAlignment.Inset };
-            g.DrawRectangle(compl, green);
+            g.DrawRectangle(compl, innerRect);
         }
     }
 

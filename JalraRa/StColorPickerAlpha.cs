@@ -110,7 +110,7 @@ internal class StColorPickerAlpha : UserControl
 			rectGripA = new Rectangle(rectAlpha.X + actColor.A - 6, rectAlpha.Bottom + 12, 12, 12);
 			// The old percent is kept so that PercentChanged is raised only when the new alpha
 			// actually moves the percent shown in the box.
-			int a = boxPercent.ActValue;
+			int oldPercent = boxPercent.ActValue;
 			boxPercent.ValueChanged -= BoxPercent_ValueChanged;
 			boxPercent.ActAlpha = value;
 			boxPercent.ValueChanged += BoxPercent_ValueChanged;
@@ -120,7 +120,7 @@ internal class StColorPickerAlpha : UserControl
 			if (whoCallsChange == WhoCallsChange.byBannerAlpha)
 			{
 				OnAlphaChanged();
-				if (a != ActPercent) { OnPercentChanged(); }
+				if (oldPercent != ActPercent) { OnPercentChanged(); }
 				whoCallsChange = WhoCallsChange.byApplication;
 			}
 		}
@@ -197,8 +197,8 @@ internal class StColorPickerAlpha : UserControl
 	}
 
 	private const int flagMouseOver = 1;
-	private const int flagMouseDown = 2;
-	public bool IsOn => (state & flagMouseDown) == flagMouseDown;
+	private const int flagFocused = 2;
+	public bool IsOn => (state & flagFocused) == flagFocused;
 
 	private int state;
 
@@ -232,7 +232,7 @@ internal class StColorPickerAlpha : UserControl
 	protected override void OnEnter(EventArgs e)
 	{
 		base.OnEnter(e);
-		state |= flagMouseDown;
+		state |= flagFocused;
 		// Clearing ActiveControl keeps the focus off the child boxes, so the keys act on the
 		// gradient.
 		ActiveControl = null;
@@ -246,7 +246,7 @@ internal class StColorPickerAlpha : UserControl
 	{
 		base.OnLeave(e);
 		EndDrag();
-		state &= ~flagMouseDown;
+		state &= ~flagFocused;
 		whoCallsChange = WhoCallsChange.byApplication;
 		Invalidate();
 	}
@@ -371,15 +371,15 @@ internal class StColorPickerAlpha : UserControl
 
 	public bool TryKey(Keys keyData)
 	{
-		// 0x10000 is the Shift modifier bit in Keys; it is stripped so that the switch matches the
-		// bare key, and Shift makes the step 5 instead of 1.
-		int temp = (int)keyData;
+		// The Shift modifier bit is stripped so that the switch matches the bare key, and Shift
+		// makes the step 5 instead of 1.
+		int keyValue = (int)keyData;
 		bool shift = false;
-		if ((temp & 0x10000) == 0x10000)
+		if ((keyData & Keys.Shift) == Keys.Shift)
 		{   shift = true;
-			temp -= 0x10000;
+			keyValue -= (int)Keys.Shift;
 		}
-		switch ((Keys)temp)
+		switch ((Keys)keyValue)
 		{
 		case Keys.Right:
 		case Keys.Add:
@@ -414,8 +414,8 @@ internal class StColorPickerAlpha : UserControl
 		int xAlpha = rectAlpha.X + actColor.A;
 		// Black is used on light or mostly transparent colours and white otherwise, so the marker
 		// line stays visible.
-		Pen penPuffer = (actColor.R + actColor.G > 240 || actColor.A < 180) ? Pens.Black : Pens.White;
-		gr.DrawLine(penPuffer, xAlpha, rectAlpha.Y, xAlpha, rectAlpha.Bottom - 1);
+		Pen penMarker = (actColor.R + actColor.G > 240 || actColor.A < 180) ? Pens.Black : Pens.White;
+		gr.DrawLine(penMarker, xAlpha, rectAlpha.Y, xAlpha, rectAlpha.Bottom - 1);
 		gr.DrawRectangle(StThemeForms.FramePen, rectAlpha.X, rectAlpha.Y, rectAlpha.Width - 1, rectAlpha.Height - 1);
 		gr.DrawLine(StThemeForms.ValuePen, new Point(xAlpha, rectAlpha.Bottom + 4), new Point(xAlpha, rectAlpha.Bottom + 18));
 		gr.SmoothingMode = SmoothingMode.AntiAlias;

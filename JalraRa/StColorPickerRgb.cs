@@ -75,7 +75,7 @@ namespace JalraRa
         /// <summary>
         /// Gets whether the control has the focus
         /// </summary>
-        public bool IsOn => (state & FlagMouseDown) == FlagMouseDown;
+        public bool IsOn => (state & FlagFocused) == FlagFocused;
 
         /// <summary>
         /// Gets or sets the allowsCheckApplyAlpha
@@ -141,7 +141,7 @@ namespace JalraRa
         #region Methods & Overrides
 
         /// <summary>
-        /// SHouId be fired, if the picked color has changed
+        /// Should be fired, if the picked color has changed
         /// </summary>
         public virtual void OnColorChanged()
         {
@@ -189,8 +189,8 @@ namespace JalraRa
         protected override void OnEnter(EventArgs e)
         {
             base.OnEnter(e);
-            // FlagMouseDown actually tracks keyboard focus; IsOn reads it to draw the focus frame.
-            state |= FlagMouseDown;
+            // FlagFocused tracks keyboard focus; IsOn reads it to draw the focus frame.
+            state |= FlagFocused;
             Invalidate();
         }
 
@@ -198,7 +198,7 @@ namespace JalraRa
         {
             base.OnLeave(e);
             EndDrag();
-            state &= ~FlagMouseDown;
+            state &= ~FlagFocused;
             Invalidate();
         }
 
@@ -346,9 +346,9 @@ namespace JalraRa
                 }
 
                 // The drag vector is rotated by 135 degrees so the diagonal blue axis becomes the
-                // X axis, and dividing by sqrt2 (which holds 1/sqrt(2)) is a second scaling step;
-                // e.g. a move of (-10, 10) rotates to about (14.14, 0) and gives a diff of 10.
-                diff = (int)Math.Round(pts[0].X / sqrt2, 0, MidpointRounding.AwayFromZero);
+                // X axis, and dividing by s_invSqrt2 (1/sqrt(2)) is a second scaling step; e.g. a
+                // move of (-10, -10) rotates to about (14.14, 0) and gives a diff of 20.
+                diff = (int)Math.Round(pts[0].X / s_invSqrt2, 0, MidpointRounding.AwayFromZero);
                 // A zero change returns early to avoid raising ColorChanged without a change.
                 if(diff == 0)
                     return;
@@ -406,12 +406,12 @@ namespace JalraRa
             if(colorChangedType != ' ') return false;
             int keyValue = (int)keyData;
             bool sh = false;
-            // Bit 0x10000 is Keys.Shift; it is removed so the switch matches the bare key code,
-            // and it selects the larger step.
-            if(((int)keyData & 0x10000) == 0x10000)
+            // The Keys.Shift bit is removed so the switch matches the bare key code, and it
+            // selects the larger step.
+            if((keyData & Keys.Shift) == Keys.Shift)
             {
                 sh = true;
-                keyValue -= 0x10000;
+                keyValue -= (int)Keys.Shift;
             }
 
             int alpha = actColor.A;
@@ -565,10 +565,10 @@ namespace JalraRa
                 g.DrawLine(penDash, leftFace, bottomFace);
             }
 
-            PointF bgTop = new PointF(leftBottom.X - 3, leftBottom.Y + 3);
-            PointF bgBot = new PointF(leftBottom.X - 12, leftBottom.Y + 12);
-            g.DrawLine(s_penBlueLine, bgTop, bgBot);
-            rectGripB = new RectangleF(bgBot.X - 6, bgBot.Y - 6, 12, 12);
+            PointF lineStart = new PointF(leftBottom.X - 3, leftBottom.Y + 3);
+            PointF lineEnd = new PointF(leftBottom.X - 12, leftBottom.Y + 12);
+            g.DrawLine(s_penBlueLine, lineStart, lineEnd);
+            rectGripB = new RectangleF(lineEnd.X - 6, lineEnd.Y - 6, 12, 12);
             if(colorChangedType != 'B')
                 g.FillEllipse(Brushes.Blue, rectGripB);
             else
@@ -579,10 +579,10 @@ namespace JalraRa
 
             // The grip rectangles are set here during painting, and hit tests in the mouse
             // handlers use the values from the last paint.
-            bgTop = new PointF(leftBottom.X + red, leftBottom.Y + 4);
-            bgBot = new PointF(bgTop.X, bgTop.Y + 14);
-            g.DrawLine(Pens.Red, bgTop, bgBot);
-            rectGripR = new RectangleF(bgBot.X - 6, bgBot.Y - 6, 12, 12);
+            lineStart = new PointF(leftBottom.X + red, leftBottom.Y + 4);
+            lineEnd = new PointF(lineStart.X, lineStart.Y + 14);
+            g.DrawLine(Pens.Red, lineStart, lineEnd);
+            rectGripR = new RectangleF(lineEnd.X - 6, lineEnd.Y - 6, 12, 12);
             if(colorChangedType != 'R')
                 g.FillEllipse(Brushes.Red, rectGripR);
             else
@@ -591,10 +591,10 @@ namespace JalraRa
                 g.DrawEllipse(Pens.Red, rectGripR);
             }
 
-            bgTop = new PointF(rightBottom.X + 4, rightBottom.Y - green);
-            bgBot = new PointF(bgTop.X + 14, bgTop.Y);
-            g.DrawLine(Pens.Green, bgTop, bgBot);
-            rectGripG = new RectangleF(bgBot.X - 6, bgBot.Y - 6, 12, 12);
+            lineStart = new PointF(rightBottom.X + 4, rightBottom.Y - green);
+            lineEnd = new PointF(lineStart.X + 14, lineStart.Y);
+            g.DrawLine(Pens.Green, lineStart, lineEnd);
+            rectGripG = new RectangleF(lineEnd.X - 6, lineEnd.Y - 6, 12, 12);
             if(colorChangedType != 'G')
                 g.FillEllipse(Brushes.Green, rectGripG);
             else
@@ -826,9 +826,9 @@ namespace JalraRa
         #region Fields
 
         /// <summary>
-        /// Despite the name this holds 1/sqrt(2), about 0.7071.
+        /// 1/sqrt(2), about 0.7071.
         /// </summary>
-        private static readonly float sqrt2 = (float)(1 / Math.Sqrt(2));
+        private static readonly float s_invSqrt2 = (float)(1 / Math.Sqrt(2));
 
         private static readonly Pen s_penBlueLine = new Pen(Color.FromArgb(100, 150, 255));
         private static readonly RectangleF s_sourceRec = new RectangleF(0, 0, 256, 256);
@@ -856,7 +856,7 @@ namespace JalraRa
         private int state;
 
         private const int FlagMouseOver = 1;
-        private const int FlagMouseDown = 2;
+        private const int FlagFocused = 2;
         private Color actColor;
 
         private bool allowCheckApplyAlpha;

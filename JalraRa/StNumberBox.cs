@@ -15,7 +15,7 @@ namespace JalraRa;
 internal class StNumberBox : UserControl
 {
     const int FlagMouseOver = 1;
-    const int FlagMouseDown = 2;
+    const int FlagFocused = 2;
     int state;
     private static readonly Brush brushDeactive = new SolidBrush(StTheme.Key);
     private static readonly Brush brushActive = new SolidBrush(StTheme.Hover);
@@ -35,10 +35,10 @@ internal class StNumberBox : UserControl
     private Rectangle rectArrowUp = new(1, 0, 13, 10);
     private Rectangle rectArrowDown = new(0, 0, 13, 10);
     private char mousePosition = 'N';
-    const int timerTick1 = 300;
-    const int timerTick2 = 100;
-    const int timerTick3 = 50;
-    const int timerChange = 1000;
+    const int repeatDelay = 300;
+    const int repeatIntervalSlow = 100;
+    const int repeatIntervalFast = 50;
+    const int repeatSpeedUpAfter = 1000;
     EventHandler eventHandlerTime;
     private IContainer components;
     private System.Windows.Forms.Timer timer1;
@@ -95,7 +95,7 @@ internal class StNumberBox : UserControl
     /// Moves by count steps or list items; past an end it wraps round when IsCycling, otherwise
     /// it stops at the end.
     /// </summary>
-    private void Move(int count)
+    private void StepBy(int count)
     {
         if (readOnly) return;
         TakeText();
@@ -143,8 +143,8 @@ internal class StNumberBox : UserControl
     {
         switch (e.KeyCode)
         {
-            case Keys.Up: Move(1); break;
-            case Keys.Down: Move(-1); break;
+            case Keys.Up: StepBy(1); break;
+            case Keys.Down: StepBy(-1); break;
             case Keys.Enter: if (!readOnly) TakeText(); break;
             default: return;
         }
@@ -174,7 +174,7 @@ internal class StNumberBox : UserControl
     private void Wheel(int delta)
     {
         if ((state & FlagMouseOver) != FlagMouseOver) return;
-        Move(delta > 0 ? 1 : -1);
+        StepBy(delta > 0 ? 1 : -1);
     }
     /// <summary>
     /// Hover covers the text part too, so the arrows stay shown over it.
@@ -208,12 +208,12 @@ internal class StNumberBox : UserControl
     protected override void OnEnter(EventArgs e)
     {
         base.OnEnter(e);
-        state |= FlagMouseDown; Invalidate();
+        state |= FlagFocused; Invalidate();
     }
     protected override void OnLeave(EventArgs e)
     {
         base.OnLeave(e);
-        StopRepeat(); state &= ~FlagMouseDown; Invalidate();
+        StopRepeat(); state &= ~FlagFocused; Invalidate();
     }
     protected override void OnMouseCaptureChanged(EventArgs e)
     {
@@ -241,14 +241,14 @@ internal class StNumberBox : UserControl
     {
         base.OnMouseDown(e);
         if (e.Button != MouseButtons.Left || readOnly) return;
-        if (rectArrowUp.Contains(e.Location)) { mousePosition = 'U'; Move(1); }
-        else if (rectArrowDown.Contains(e.Location)) { mousePosition = 'D'; Move(-1); }
+        if (rectArrowUp.Contains(e.Location)) { mousePosition = 'U'; StepBy(1); }
+        else if (rectArrowDown.Contains(e.Location)) { mousePosition = 'D'; StepBy(-1); }
         else { mousePosition = 'N'; return; }
         // First repeat after 300 ms, faster after one second of holding.
         StopRepeat(); eventHandlerTime = timer1_Tick;
         timer1.Tick += eventHandlerTime;
         timer1.Tag = DateTime.Now;
-        timer1.Interval = timerTick1; timer1.Start();
+        timer1.Interval = repeatDelay; timer1.Start();
     }
     protected override void OnMouseUp(MouseEventArgs e)
     {
@@ -285,9 +285,9 @@ internal class StNumberBox : UserControl
     }
     private void timer1_Tick(object sender, EventArgs e)
     {
-        Move(mousePosition == 'U' ? 1 : -1);
+        StepBy(mousePosition == 'U' ? 1 : -1);
         TimeSpan ts = DateTime.Now - (DateTime)timer1.Tag;
-        timer1.Interval = ts.TotalMilliseconds < timerChange ? timerTick2 : timerTick3;
+        timer1.Interval = ts.TotalMilliseconds < repeatSpeedUpAfter ? repeatIntervalSlow : repeatIntervalFast;
     }
 
     protected override void OnPaint(PaintEventArgs e)
@@ -312,7 +312,7 @@ internal class StNumberBox : UserControl
             g.FillRectangle(downActive ? brushActive : brushDeactive, rectArrowDown);
             g.DrawLines(downActive ? penActive : penDeactive, arDown);
         }
-        Pen p = !readOnly && ((state & FlagMouseDown) == FlagMouseDown) ? StThemeForms.LabelPen : StThemeForms.FramePen;
+        Pen p = !readOnly && ((state & FlagFocused) == FlagFocused) ? StThemeForms.LabelPen : StThemeForms.FramePen;
         g.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
     }
     private void InitializeComponent()

@@ -16,7 +16,7 @@ namespace JalraRa;
 internal class StPercentBox : UserControl
 {
     const int FlagMouseOver = 1;
-    const int FlagMouseDown = 2;
+    const int FlagFocused = 2;
     int state;
     private static readonly Brush brushDeactive = new SolidBrush(StTheme.Key);
     private static readonly Brush brushActive = new SolidBrush(StTheme.Hover);
@@ -38,13 +38,13 @@ internal class StPercentBox : UserControl
     private bool readOnly;
     private Color m_checkerBack = Color.Black;
     /// <summary>
-    /// timerTick2 also serves as the top value 100 and timerTick3 as the largest step 50, so
-    /// changing these delays also changes the value range.
+    /// Auto-repeat timing in ms: the first delay, the interval during the first repeatSpeedUpAfter
+    /// ms of holding, and the interval after that.
     /// </summary>
-    const int timerTick1 = 300;
-    const int timerTick2 = 100;
-    const int timerTick3 = 50;
-    const int timerChange = 1000;
+    const int repeatDelay = 300;
+    const int repeatIntervalSlow = 100;
+    const int repeatIntervalFast = 50;
+    const int repeatSpeedUpAfter = 1000;
     EventHandler eventHandlerTime;
     private IContainer components;
     private System.Windows.Forms.Timer timer1;
@@ -83,7 +83,7 @@ internal class StPercentBox : UserControl
         {
             // Past maxValue the setter jumps straight to 100, so from 95 with step 5 one click
             // gives 100.
-            if (actValue != timerTick2) ActValue = actValue + step;
+            if (actValue != 100) ActValue = actValue + step;
         }
     }
     private void SubtractionValue()
@@ -111,7 +111,7 @@ internal class StPercentBox : UserControl
             int izq = (value / step) * step;
             if (value == izq) actValue = value;
             int der = izq + step;
-            if (der > timerTick2) der = timerTick2;
+            if (der > 100) der = 100;
             if (value == der) actValue = der;
             int med = (izq + der) / 2;
             // This last assignment decides the result; the two exact-match assignments above it
@@ -145,12 +145,12 @@ internal class StPercentBox : UserControl
     protected override void OnEnter(System.EventArgs e)
     {
         base.OnEnter(e);
-        state |= FlagMouseDown; Invalidate();
+        state |= FlagFocused; Invalidate();
     }
     protected override void OnLeave(System.EventArgs e)
     {
         base.OnLeave(e);
-        StopRepeat(); state &= ~FlagMouseDown; Invalidate();
+        StopRepeat(); state &= ~FlagFocused; Invalidate();
     }
     protected override void OnMouseCaptureChanged(System.EventArgs e)
     {
@@ -194,7 +194,7 @@ internal class StPercentBox : UserControl
         StopRepeat(); eventHandlerTime = timer1_Tick;
         timer1.Tick += eventHandlerTime;
         timer1.Tag = DateTime.Now;
-        timer1.Interval = timerTick1; timer1.Start();
+        timer1.Interval = repeatDelay; timer1.Start();
     }
     protected override void OnMouseUp(MouseEventArgs e)
     {
@@ -228,7 +228,7 @@ internal class StPercentBox : UserControl
     {
         if (mousePosition == 'U') AdditionValue(); else SubtractionValue();
         TimeSpan ts = DateTime.Now - (DateTime)timer1.Tag;
-        timer1.Interval = ts.TotalMilliseconds < timerChange ? timerTick2 : timerTick3;
+        timer1.Interval = ts.TotalMilliseconds < repeatSpeedUpAfter ? repeatIntervalSlow : repeatIntervalFast;
     }
     [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public Color CheckerBack { get => m_checkerBack; set { m_checkerBack = value; Invalidate(); } }
@@ -252,7 +252,7 @@ internal class StPercentBox : UserControl
             new (rectArrowDown.X + 3, rectArrowDown.Bottom - 7) };
 
             // An arrow is highlighted only while hovered and not already at its limit, 100 or 0.
-            if (mousePosition == 'U' && actValue < timerTick2)
+            if (mousePosition == 'U' && actValue < 100)
             {
                 g.FillRectangle(brushActive, rectArrowUp);
                 g.DrawLines(penActive, arUp);
@@ -293,7 +293,7 @@ internal class StPercentBox : UserControl
             g.FillPath(Brushes.White, p1);
         }
         g.SmoothingMode = SmoothingMode.None;
-        Pen p = !readOnly && ((state & FlagMouseDown) == FlagMouseDown) ? StThemeForms.LabelPen : StThemeForms.FramePen;
+        Pen p = !readOnly && ((state & FlagFocused) == FlagFocused) ? StThemeForms.LabelPen : StThemeForms.FramePen;
         g.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
     }
     private void InitializeComponent()
@@ -337,7 +337,7 @@ internal class StPercentBox : UserControl
             int oldvalue = actValue;
             // Any value above maxValue becomes 100, not maxValue; the list and step paths never
             // produce values in between.
-            if (value > maxValue) actValue = timerTick2;
+            if (value > maxValue) actValue = 100;
             else
             {
                 if (stepOrList is int)
@@ -394,8 +394,7 @@ internal class StPercentBox : UserControl
         {
             // Inverse of the ActValue mapping: alpha 153 gives 40 %, which is then snapped to the
             // step or list.
-            double db = Math.Round(100 - 100.0 * value / 255.0);
-            ActValue = (int)db;
+            ActValue = (int)Math.Round(100 - 100.0 * value / 255.0);
         }
     }
 
@@ -430,7 +429,7 @@ internal class StPercentBox : UserControl
             {
                 int step = (int)value;
                 // The step is clamped to 1..50 instead of being refused.
-                if (step < 1) step = 1; else if (step > timerTick3) step = timerTick3;
+                if (step < 1) step = 1; else if (step > 50) step = 50;
                 stepOrList = step;
             }
             else if (value is List<int> list)

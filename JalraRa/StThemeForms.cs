@@ -85,22 +85,22 @@ namespace JalraRa
         {
             if (s_boxOn == null)
             {
-                using (var rb = new CheckBox
+                using (var cb = new CheckBox
                 { AutoSize = false, Size = new System.Drawing.Size(15, 15), Text = "" })
                 {
-                    rb.BackColor = StTheme.Back;
-                    Paint(rb);
+                    cb.BackColor = StTheme.Back;
+                    Paint(cb);
                     foreach (bool on in new bool[] { true, false })
                     {
-                        rb.Checked = on;
-                        using (var src = new Bitmap(rb.Width, rb.Height))
+                        cb.Checked = on;
+                        using (var src = new Bitmap(cb.Width, cb.Height))
                         {
-                            rb.DrawToBitmap(src,
-                                new Rectangle(0, 0, rb.Width, rb.Height));
+                            cb.DrawToBitmap(src,
+                                new Rectangle(0, 0, cb.Width, cb.Height));
                             // A 15×15 box is cropped to its left 11×11 square at y = (15 − 11) / 2
                             // = 2. Clone keeps the copy valid after src is disposed.
                             var small = src.Clone(
-                                new Rectangle(0, (rb.Height - FlatBoxSize) / 2,
+                                new Rectangle(0, (cb.Height - FlatBoxSize) / 2,
                                               FlatBoxSize, FlatBoxSize),
                                 src.PixelFormat);
                             if (on) s_boxOn = small; else s_boxOff = small;
