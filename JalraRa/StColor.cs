@@ -250,9 +250,7 @@ public class StColor
         {
             // Byte order is [b,g,r,a] in memory, so on little-endian hosts the int reads as
             // 0xAARRGGBB with the flag byte in the top position.
-            var c = BitConverter.ToInt32([_B, _G, _R, _A], 0);
-
-            return c;
+            return BitConverter.ToInt32([_B, _G, _R, _A], 0);
         }
         set
         {
@@ -453,7 +451,7 @@ public class StColor
         _A = (byte)((_A & ~mask) | (((int)val << pos) & mask));
     }
 
-    private uint GetBits(int pos, int num) => ((uint)_A & (1u << num) - 1u << pos) >> pos;
+    private uint GetBits(int pos, int num) => (_A & (1u << num) - 1u << pos) >> pos;
 
     /// <summary>
     /// 索引色对应的系统颜色
@@ -462,8 +460,7 @@ public class StColor
     {
         // ByLayer keeps 255 in _B, so it is redirected to 256 to get the ByLayer colour from Rgb
         // rather than palette entry 255.
-        var idx = IsByLayer ? (short)256 : _B;
-        return Rgb(idx);
+        return Rgb(IsByLayer ? (short)256 : _B);
     }
 
     #endregion

@@ -63,7 +63,7 @@ namespace JalraRa
     {
       "bool" => false,
       "short" => (short)0,
-      "int" or "long" => (int)0,
+      "int" or "long" => 0,
       "real" => 0.0,
       "str" => "",
       "p2d" => new[] { 0.0, 0.0 },

@@ -45,10 +45,10 @@ internal static class StSpravceLng
     public static string Get(string key, params object[] args)
     {
         // An unknown key, or a call before Load, shows the key itself instead of throwing.
-        string c = s_texts != null && s_texts.TryGetValue(key, out string? v) ? v : key;
+        string text = s_texts != null && s_texts.TryGetValue(key, out string? v) ? v : key;
         // Without arguments the text is returned as it stands, so literal braces in it need no
         // escaping.
-        return args.Length == 0 ? c : string.Format(c, args);
+        return args.Length == 0 ? text : string.Format(text, args);
     }
 
     /// <summary>Module name from the stsStatus numbering (1-5).</summary>

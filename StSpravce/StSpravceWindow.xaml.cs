@@ -37,8 +37,8 @@ public partial class StSpravceWindow : Window
         ActivationHint.Text = StSpravceLng.Get("spr_activation_hint");
         ActivateButton.Content = StSpravceLng.Get("spr_activate");
         CloseButton.Content = StSpravceLng.Get("spr_close");
-        // "2026.1" fills the {0} placeholder of the version text.
-        VersionText.Text = StSpravceLng.Get("spr_version", "2026.1");
+        // The manager's version fills the {0} placeholder of the version text.
+        VersionText.Text = StSpravceLng.Get("spr_version", StSpravceSystem.SpravceVersion);
         RenewButton.Content = StSpravceLng.Get("spr_renew");
         TransferButton.Content = StSpravceLng.Get("spr_transfer");
         UninstallButton.Content = StSpravceLng.Get("spr_uninstall");
@@ -93,7 +93,7 @@ public partial class StSpravceWindow : Window
     private void Snapshot(string file)
     {
         // Result 2 shows the no-pack text without needing any JSON.
-        Show(2, "");
+        ShowStatus(2, "");
         Render(this, file);
         Application.Current.Shutdown();
     }
@@ -174,12 +174,12 @@ public partial class StSpravceWindow : Window
         AutoHint.Text = StSpravceLng.Get("spr_cad_autoload_hint");
         AutoHint.Visibility = any ? Visibility.Visible : Visibility.Collapsed;
         // "Install" until there is something to update.
-        bool has = _cads.Any(c => c.Registered || c.Installed.Length > 0);
-        UpdateButton.Content = StSpravceLng.Get(has ? "spr_update" : "spr_install");
+        bool anyInstalled = _cads.Any(c => c.Registered || c.Installed.Length > 0);
+        UpdateButton.Content = StSpravceLng.Get(anyInstalled ? "spr_update" : "spr_install");
         // Uninstall stays possible with no CAD at all as long as the manager's own pack file
         // exists.
         UpdateButton.IsEnabled = _cads.Count > 0;      // no CAD, nothing to manage
-        UninstallButton.IsEnabled = has || File.Exists(StSpravceSystem.SpravcePack);
+        UninstallButton.IsEnabled = anyInstalled || File.Exists(StSpravceSystem.SpravcePack);
     }
 
     private void AutoLoad_Click(object sender, RoutedEventArgs e)
@@ -235,13 +235,13 @@ public partial class StSpravceWindow : Window
             try { return StSpravceNative.stsStatus(pack, cad, lng, buf, buf.Length); }
             catch (Exception) { return 4; }
         });
-        Show(res, StSpravceNative.Text(buf));
+        ShowStatus(res, StSpravceNative.Text(buf));
 
         RefreshButton.IsEnabled = true;
         _busy = false;
     }
 
-    private void Show(int res, string json)
+    private void ShowStatus(int res, string json)
     {
         var ok = (Brush)FindResource("StOk");
         var err = (Brush)FindResource("StError");
